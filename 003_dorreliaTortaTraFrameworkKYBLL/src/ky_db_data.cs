@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using KYBLL;
+using KyBll;
 using Microsoft.Win32;
 using System.Net;
 using System.ServiceProcess;
 using System.Threading;
-using Sphinx.Client;
-using KYDataLayer1;
+using static dorrelia.TortaTra.Framework.KYBLL.KYDataLayer1;
 using MySql.Data.MySqlClient;
 
 namespace dorrelia.TortaTra.Framework.KYBLL
