@@ -9,7 +9,7 @@ using System.IO;
 using System.Management;
 
 
-using KangYi.Framework;
+using KyBll;
 using ObneDor.TcpServer.Common;
 
 namespace BraveVan
@@ -107,6 +107,7 @@ namespace BraveVan
                         if (bytesRead == 4)
                         {
                             uint command = BitConverter.ToUInt32(buffer, 0);
+                            sokClient.Receive(new byte[8]);//命令头其余 8 字节 (参数与长度)
 
                             if (command == 0xF0000000)
                             {

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Management;
 
-using KangYi.Framework;
+using KyBll;
 using ObneDor.TcpServer.Common;
 
 namespace ObneDor.TcpServer
