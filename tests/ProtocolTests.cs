@@ -82,25 +82,17 @@ public class ProtocolTests
         var server = new MyTcpServer();
         server.StartListenling("127.0.0.1", 16103);
         var client = new KyTcpClient { IP = "127.0.0.1", Port = 16103 };
-        try
-        {
-            int length;
-            string fileName;
-            byte[] buffer;
-            Assert.True(client.SendComm0(out length, out fileName));
-            Assert.Equal("a.KY0", fileName);
-            Assert.True(client.SendComm1(fileName, length, out buffer));
-            Assert.Equal(data, buffer);
-            Assert.True(client.SendComm7(true));
-            Assert.True(client.SendComm0(out length, out fileName));
-            Assert.Equal("", fileName);
-            Assert.False(File.Exists(Path.Combine(Gzhm, "a.KY0")));
-        }
-        finally
-        {
-            client.Close();
-            server.Stop();
-        }
+        int length;
+        string fileName;
+        byte[] buffer;
+        Assert.True(client.SendComm0(out length, out fileName));
+        Assert.Equal("a.KY0", fileName);
+        Assert.True(client.SendComm1(fileName, length, out buffer));
+        Assert.Equal(data, buffer);
+        Assert.True(client.SendComm7(true));
+        Assert.True(client.SendComm0(out length, out fileName));
+        Assert.Equal("", fileName);
+        Assert.False(File.Exists(Path.Combine(Gzhm, "a.KY0")));
     }
 
     [Fact]

@@ -132,30 +132,30 @@ namespace DataTypeSDK
                 // 创建工作表
                 ISheet sheet = workbook.CreateSheet("Sheet1");
                 ICellStyle style0 = workbook.CreateCellStyle();
-                style0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-                style0.VerticalAlignment = VerticalAlignment.CENTER;
+                style0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                style0.VerticalAlignment = VerticalAlignment.Center;
                 
                 //添加表格线
-                style0.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-                style0.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-                style0.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-                style0.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
+                style0.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+                style0.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+                style0.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+                style0.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
                 IFont font0 = workbook.CreateFont();
-                font0.Color = HSSFColor.BLACK.index;
+                font0.Color = HSSFColor.Black.Index;
                 font0.FontName = "黑体";
                 font0.FontHeightInPoints = 12;
                 style0.SetFont(font0);
 
                 ICellStyle style = workbook.CreateCellStyle();
-                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-                style.VerticalAlignment = VerticalAlignment.CENTER;
+                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                style.VerticalAlignment = VerticalAlignment.Center;
                 //添加表格线
-                style.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
+                style.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
                 IFont font = workbook.CreateFont();
-                font.Color = HSSFColor.BLACK.index;
+                font.Color = HSSFColor.Black.Index;
                 font.FontHeightInPoints = 12;
                 style.SetFont(font);
                 IRow row = sheet.CreateRow(rowCnt++);
@@ -346,7 +346,7 @@ namespace DataTypeSDK
                                         string postion = TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg";
                                         HSSFPicture picture = (HSSFPicture)patriarch.CreatePicture(anchor, LoadImage(postion, workbook));
 
-                                        picture.LineStyle = HSSFPicture.LINESTYLE_NONE;
+                                        picture.LineStyle = LineStyle.None;
                                     }
                                 }
                                 else if (dgv.Columns[k].Name == "kDate")
@@ -436,16 +436,16 @@ namespace DataTypeSDK
 
                 //设置样式
                 ICellStyle style = workbook.CreateCellStyle();
-                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.CENTER;
-                style.VerticalAlignment = VerticalAlignment.CENTER;
+                style.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+                style.VerticalAlignment = VerticalAlignment.Center;
 
                 //添加表格线
-                style.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-                style.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
+                style.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+                style.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
                 IFont font = workbook.CreateFont();
-                font.Color = HSSFColor.BLACK.index;
+                font.Color = HSSFColor.Black.Index;
                 font.FontHeightInPoints = 12;
                 style.SetFont(font);
 
@@ -520,7 +520,7 @@ namespace DataTypeSDK
 
                                         string postion = TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg";
                                         HSSFPicture picture = (HSSFPicture)patriarch.CreatePicture(anchor, LoadImage(postion, workbook));
-                                        picture.LineStyle = HSSFPicture.LINESTYLE_NONE;
+                                        picture.LineStyle = LineStyle.None;
                                     }
                                     catch (Exception)
                                     {

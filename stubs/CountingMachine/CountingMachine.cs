@@ -27,6 +27,7 @@ public class CountingMachine
 
     public void Start()
     {
+        listener.Start();
         new Thread(Serve) { IsBackground = true }.Start();
     }
 

@@ -1079,6 +1079,8 @@ namespace ObneDor.TcpServer
                     // The return value of the merge is not checked. A failed merge still goes on
                     // to the database step.
                     TwoInOneFile(fileName, strNewfileName);
+                    if (!File.Exists(fileName))//没有同时段文件时, 原文件已改名为同时段文件
+                        fileName = strNewfileName;
                     
                 }
 
