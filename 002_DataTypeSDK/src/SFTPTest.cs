@@ -145,7 +145,7 @@ namespace DataTypeSDK
 
                         // The listing must contain names in the same form as newFileName,
                         // including the RemoteDir prefix, or the delete branch is never taken.
-                        if (!fs.Contains(newFileName))
+                        if (!fs.Contains(Path.GetFileName(file)))
                         {
                             client.Rename(tempRemoteFile, newFileName);//不存在的情况下，可直接重命名文件
                         }

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DataTypeSDK;
+using Xunit;
+
+public class UploadTests
+{
+    static string LocalFile(string dir, string name, string text)
+    {
+        string file = Path.Combine(dir, name);
+        File.WriteAllText(file, text);
+        return file;
+    }
+
+    static void Ftp(string password)
+    {
+        FtpTest.FtpAddress = "127.0.0.1:2121";
+        FtpTest.FtpRemotePath = "upload";
+        FtpTest.FtpUid = "ftpuser";
+        FtpTest.FtpPwd = password;
+    }
+
+    [Fact]
+    public void FtpUploadsListsDownloadsAndMakesFolders()
+    {
+        string dir = Notes.TempDir();
+        Ftp("ftppass");
+        Assert.True(FtpTest.CanConnect());
+        Assert.True(FtpTest.UploadFile(LocalFile(dir, "one.FSN", "one")));
+        Assert.Equal("one", File.ReadAllText("/home/ftpuser/upload/one.FSN"));
+        Assert.False(File.Exists("/home/ftpuser/upload/one.FSN.tmp"));
+        Assert.Contains(FtpTest.GetFileList(), line => line.EndsWith("one.FSN"));
+        Assert.Contains("one.FSN", FtpTest.GetDirList().Select(Path.GetFileName));
+
+        var files = new List<string> { LocalFile(dir, "two.FSN", "two"), LocalFile(dir, "three.FSN", "three") };
+        Assert.True(FtpTest.UploadFiles(files));
+        Assert.All(files, f => Assert.False(File.Exists(f)));
+        Assert.Equal("three", File.ReadAllText("/home/ftpuser/upload/three.FSN"));
+
+        FtpTest.LocalPath = dir;
+        Directory.CreateDirectory(Path.Combine(dir, "upload"));
+        FtpTest.DownLoadFile("upload/two.FSN");
+        Assert.Equal("two", File.ReadAllText(Path.Combine(dir, "upload", "two.FSN")));
+        Assert.True(FtpTest.FtpMakeDir("made"));
+        Assert.True(Directory.Exists("/home/ftpuser/upload/made"));
+        Assert.False(FtpTest.FtpMakeDir("made"));
+    }
+
+    [Fact]
+    public void FtpWithAWrongPasswordFails()
+    {
+        Ftp("wrong");
+        Assert.False(FtpTest.CanConnect());
+        Assert.Null(FtpTest.GetFileList());
+        Assert.False(FtpTest.UploadFile(LocalFile(Notes.TempDir(), "x.FSN", "x")));
+    }
+
+    [Fact]
+    public void SftpWithPasswordReplacesAFileOfTheSameName()
+    {
+        string dir = Notes.TempDir();
+        var sftp = new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", passwork = "sftppass" };
+        Assert.True(sftp.IsCanConnect());
+        Assert.True(sftp.UploadFile(LocalFile(dir, "same.FSN", "first"), false));
+        Assert.True(sftp.UploadFile(LocalFile(dir, "same.FSN", "second"), true));
+        Assert.Equal("second", File.ReadAllText("/home/sftpuser/same.FSN"));
+        Assert.False(File.Exists(Path.Combine(dir, "same.FSN")));
+        Assert.Contains("same.FSN", sftp.GetFileList("").Cast<string>());
+        Assert.DoesNotContain("same.FSN.tmp", sftp.GetFileList(".").Cast<string>());
+        Assert.False(new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", passwork = "wrong" }.IsCanConnect());
+        Assert.False(new SFTPTest { host = "127.0.0.1", port = 2, user = "sftpuser", passwork = "sftppass" }.IsCanConnect());
+    }
+
+    [Fact]
+    public void SftpWithAPuttyKeyUploadsSeveralFiles()
+    {
+        string dir = Notes.TempDir();
+        var sftp = new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", isKeyAuthentication = true, IdentityFile = "/srv/sftp-test/id_rsa.ppk", RemoteDir = "upload" };
+        var files = new List<string> { LocalFile(dir, "k1.FSN", "k1"), LocalFile(dir, "k2.FSN", "k2") };
+        Assert.True(sftp.UploadFiles(files, true));
+        Assert.All(files, f => Assert.False(File.Exists(f)));
+        Assert.True(sftp.UploadFiles(new List<string> { LocalFile(dir, "k2.FSN", "k2 again") }, false));
+        Assert.Equal(new[] { "k1.FSN", "k2.FSN" }, sftp.GetFileList("upload").Cast<string>().Where(n => n.StartsWith("k")).OrderBy(n => n));
+        Assert.Equal("k2 again", File.ReadAllText("/home/sftpuser/upload/k2.FSN"));
+    }
+}
