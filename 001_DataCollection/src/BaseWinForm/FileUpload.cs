@@ -58,7 +58,7 @@ namespace DataCollection.BaseWinForm
             {
                 if (dif.DriveType == DriveType.Fixed)
                 {
-                    cmb_Disk.Items.Add(dif.Name.Substring(0, 2));
+                    cmb_Disk.Items.Add(dif.Name.TrimEnd('\\', '/'));
                 }
             }
             cmb_Disk.Text = DataCollection.Properties.Settings.Default.DiskName;
