@@ -143,8 +143,7 @@ namespace DataTypeSDK
                         if (RemoteDir == "") RemoteDir = ".";
                         var fs = client.GetFileList(RemoteDir);
 
-                        // The listing must contain names in the same form as newFileName,
-                        // including the RemoteDir prefix, or the delete branch is never taken.
+                        // The listing holds plain file names, so the file is looked up by its plain name.
                         if (!fs.Contains(Path.GetFileName(file)))
                         {
                             client.Rename(tempRemoteFile, newFileName);//不存在的情况下，可直接重命名文件
