@@ -61,15 +61,15 @@ public class ConversionTests
     {
         string dir = Notes.TempDir();
         string source = Notes.Fsn(dir, "s.FSN", Day, "AB00000001", "AB0000000*");
-        File.AppendAllText(source, "");
-        byte[] old = File.ReadAllBytes(Notes.Fsn(dir, "o.FSN", Day, "AB00000003"));
+        byte[] old = File.ReadAllBytes(Notes.Fsn(dir, "1980.FSN", Day, "AB00000003"));
         old[32] = old[33] = 0;
-        using (var fs = new FileStream(source, FileMode.Append))
-            fs.Write(old, 32, 1644);
+        File.WriteAllBytes(Path.Combine(dir, "1980.FSN"), old);
+        KYCommon.TwoInOneFile(Path.Combine(dir, "1980.FSN"), source);
+        Assert.Equal(3, KYCommon.GetCounter(source));
         Assert.True(ExportFSN.FsnToFsn2(source, Path.Combine(dir, "d.FSN"), false));
         Assert.Equal(new[] { "AB00000001" }, KYCommon.ReadFromFSN(Path.Combine(dir, "d.FSN")).Select(n => n.Sign));
 
-        Assert.True(ExportFSN.FsnToFsn2(Path.Combine(dir, "o.FSN"), Path.Combine(dir, "n.FSN"), "N02", "B02"));
+        Assert.True(ExportFSN.FsnToFsn2(Notes.Fsn(dir, "o.FSN", Day, "AB00000003"), Path.Combine(dir, "n.FSN"), "N02", "B02"));
         Assert.False(File.Exists(Path.Combine(dir, "o.FSN")));
         Assert.Equal("B02/N02/9000A123456", KYCommon.ReadFromFSN(Path.Combine(dir, "n.FSN")).Single().MachineMac);
     }
