@@ -1,7 +1,10 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using DataTypeSDK;
+using ICSharpCode.SharpZipLib.Zip;
 using ObneDor.TcpServer;
 using Xunit;
 
@@ -23,15 +26,22 @@ public class ConversionTests
         Assert.False(ExportFSN.DataTableExportFSN(Notes.Table(Day), Path.Combine(dir, "none.FSN"), 0, false, null));
     }
 
+    static void AssertJpeg(string path, int width, int height)
+    {
+        using (var image = Image.FromStream(File.OpenRead(path)))
+            Assert.Equal((ImageFormat.Jpeg.Guid, width, height), (image.RawFormat.Guid, image.Width, image.Height));
+    }
+
     [Fact]
     public void DatBecomesFsnFilesPerBankCodeAndBusinessType()
     {
         string dir = Notes.TempDir();
-        string dat = Notes.Dat(dir, "d.DAT", Day, "DA00000001:A", "DA00000002:B", "DA00000003:A");
+        string dat = Notes.Dat(dir, "d.DAT", Day, "DA00000001:A", "DA00000002:B", "DA00000003:A:14A2", "DA0000000*:A");
         Assert.True(ExportFSN.DatToFsn(dat, Path.Combine(dir, "out.FSN"), "BOC"));
         Assert.False(File.Exists(dat));
         var a = KYCommon.ReadFromFSN(Path.Combine(dir, "BOC_out_A.FSN"));
         Assert.Equal(new[] { "DA00000001", "DA00000003" }, a.Select(n => n.Sign));
+        Assert.Equal(new[] { "0000", "14A2" }, a.Select(n => n.ErrorCode));
         Assert.Equal(("CNY", "2005", 50, "真币", Day), (a[0].Currency, a[0].Version, a[0].Value, a[0].True, a[0].Date));
         Assert.Equal(Notes.Image(), a[0].imageData);
         Assert.Single(KYCommon.ReadFromFSN(Path.Combine(dir, "BOC_out_B.FSN")));
@@ -54,6 +64,8 @@ public class ConversionTests
         Assert.Equal(1, KYCommon.GetCounter(Path.Combine(dir, "ICBC_t_B.FSN")));
         Assert.True(ExportFSN.FsnToFsn(Path.Combine(dir, "copy.FSN"), Path.Combine(dir, "k.FSN"), "ICBC", false));
         Assert.Equal(2, KYCommon.GetCounter(Path.Combine(dir, "ICBC_k_K.FSN")));
+        Assert.True(ExportFSN.FsnToFsn(Notes.FsnWithoutImages(dir, "bare.FSN", Day, "AB00000008", "AB00000009"), Path.Combine(dir, "b.FSN"), "ICBC", false));
+        Assert.Equal(new[] { "AB00000008", "AB00000009" }, KYCommon.ReadFromFSN(Path.Combine(dir, "ICBC_b_K.FSN")).Select(n => n.Sign));
     }
 
     [Fact]
@@ -98,7 +110,12 @@ public class ConversionTests
         Assert.False(File.Exists(Path.Combine(dir, "zx-source.FSN")));
 
         Assert.True(ExportFSN.PictureExtractionAndZip(file));
-        Assert.True(File.Exists(Path.Combine(dir, "z.ZIP")));
+        using (var zip = new ZipFile(Path.Combine(dir, "z.ZIP")))
+        {
+            Assert.Equal(new[] { "000.jpg", "001.jpg" }, zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n));
+            using (var image = Image.FromStream(zip.GetInputStream(zip.GetEntry("001.jpg"))))
+                Assert.Equal((384, 32), (image.Width, image.Height));
+        }
         Assert.False(ExportFSN.PictureExtractionAndZip(Path.Combine(dir, "missing.FSN")));
     }
 
@@ -111,6 +128,7 @@ public class ConversionTests
         string[] fields = File.ReadAllLines(abc).Single().Split(new[] { "|!" }, StringSplitOptions.None);
         Assert.Equal(new[] { "20260315", "090000", "CNY", "3", "100", "80", "AB_0000001", "1", "RALRINEX-9000A0000123456" }, fields.Take(9));
         Assert.EndsWith("RALRINEX-9000A0000123456_" + DateTime.Now.ToString("yyyyMMdd") + "_00000001.jpg", fields.Last());
+        AssertJpeg(fields.Last(), 384, 32);
     }
 
     [Fact]
@@ -125,6 +143,7 @@ public class ConversionTests
         string picture = lines[1].Split(',').Last();
         Assert.EndsWith("9000A123456_20260315_00000002.jpg", picture);
         Assert.Equal("Local," + picture, System.Text.Encoding.ASCII.GetString(written[1].imageData));
+        AssertJpeg(picture, 384, 32);
         Assert.Empty(ToKYFile.ToKY(Path.Combine(dir, "a.TXT"), ky, dir, 0));
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using dorrelia.TortaTra.Framework.KYBLL;
 using Xunit;
@@ -185,6 +186,8 @@ public class DatabaseTests
         DateTime day = DateTime.Today.AddDays(-1);
         string sign = "SX" + (DateTime.Now.Ticks % 100000000).ToString("D8");
         Assert.True(ky_db_data.InsertSignDataToDb(new[] { Note(sign, "SPHINX01", day.AddHours(10)) }));
+        string many = "SPHINXP" + sign.Substring(2);
+        Assert.True(ky_db_data.InsertSignDataToDb(Enumerable.Range(0, 1005).Select(i => Note("SP" + i.ToString("D8"), many, day.AddHours(11))).ToArray()));
         Process.Start(new ProcessStartInfo("indexer", "--all --rotate --quiet") { UseShellExecute = false }).WaitForExit();
         DataTable found = null;
         int total = 0, match = 0;
@@ -195,6 +198,8 @@ public class DatabaseTests
         }
         Assert.Equal(sign, found.Rows[0]["kSign"]);
         Assert.Equal(1, match);
+        found = ky_db_data.QuerySignSphinx("", "", many, Day(day), Day(day) + " 23:59:59", "", "", 51, 20, out total, out match);
+        Assert.Equal(("SP00001004", 5, 1005), (found.Rows[4]["kSign"], found.Rows.Count, match));
         Assert.Empty(ky_db_data.QuerySignSphinx(sign, "", "", Day(day.AddDays(-5)), Day(day.AddDays(-4)), "", "", 1, 10, out total, out match).Rows);
     }
 }

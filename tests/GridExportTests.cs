@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DataTypeSDK;
 using NPOI.HSSF.UserModel;
@@ -28,6 +29,19 @@ public class GridExportTests
         return dgv;
     }
 
+    //冠字号码图像列, kImageType 为空: 原始 1536 字节图像
+    static DataGridView WithPictures(DataGridView dgv)
+    {
+        dgv.Columns.Add(new DataGridViewImageColumn { Name = "kImageSNo", HeaderText = "冠字号码图像" });
+        dgv.Columns.Add(new DataGridViewTextBoxColumn { Name = "kImageType", Visible = false });
+        foreach (DataGridViewRow row in dgv.Rows)
+        {
+            row.Cells["kImageSNo"].Value = Notes.Image();
+            row.Cells["kImageType"].Value = "";
+        }
+        return dgv;
+    }
+
     [Fact]
     public void GridIsExportedToTextByPage()
     {
@@ -44,11 +58,14 @@ public class GridExportTests
     public void GridIsExportedToExcelAndAppended()
     {
         string file = Path.Combine(Notes.TempDir(), "g.xls");
-        NPOIexcel.ExportExcel(Grid(true, "A1", "A2", "A3"), file, "admin", "冠字号码查询", true);
-        NPOIexcel.AppendExcel(Grid(false, "B1"), file);
-        ISheet sheet;
+        NPOIexcel.ExportExcel(WithPictures(Grid(true, "A1", "A2", "A3")), file, "admin", "冠字号码查询", true);
+        NPOIexcel.AppendExcel(WithPictures(Grid(false, "B1")), file);
+        HSSFWorkbook workbook;
         using (var stream = File.OpenRead(file))
-            sheet = new HSSFWorkbook(stream).GetSheet("Sheet1");
+            workbook = new HSSFWorkbook(stream);
+        ISheet sheet = workbook.GetSheet("Sheet1");
+        Assert.Equal(new[] { "jpeg", "jpeg", "jpeg" }, workbook.GetAllPictures().Cast<IPictureData>().Select(p => p.SuggestFileExtension()));
+        Assert.Equal("冠字号码图像", sheet.GetRow(1).GetCell(4).StringCellValue);
         Assert.Equal("冠字号码查询", sheet.GetRow(0).GetCell(0).StringCellValue);
         Assert.Equal("冠字号码", sheet.GetRow(1).GetCell(1).StringCellValue);
         Assert.Equal(("A1", 100.0), (sheet.GetRow(2).GetCell(1).StringCellValue, sheet.GetRow(2).GetCell(2).NumericCellValue));

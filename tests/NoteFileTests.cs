@@ -40,6 +40,9 @@ public class NoteFileTests
         List<SignTypeL2> page = KYCommon.ReadFromFSNInPage(fsn, 2, 2, out pages, out count);
         Assert.Equal((2, 3), (pages, count));
         Assert.Equal("AA00000003", page.Single().Sign);
+        string bare = Notes.FsnWithoutImages(dir, "bare.FSN", Day, "BB00000001", "BB00000002", "BB00000003");
+        Assert.Equal("BB00000003", KYCommon.ReadFromFSNInPage(bare, 2, 2, out pages, out count).Single().Sign);
+        Assert.Equal((2, 3), (pages, count));
 
         string dat = Notes.Dat(dir, "a.DAT", Day, "DD00000001", "DD00000002", "DD00000003");
         Assert.Equal(3, KYCommon.ReadFromDAT(dat).Count);
@@ -211,5 +214,11 @@ public class NoteFileTests
         Assert.Single(Directory.GetFiles(dir, "*.FSN"));
         Assert.True(KYCommon.FileStored(Notes.Dat(dir, "b.DAT", day, sign), "", "B01", "N01", false, out count, out date));
         Assert.Equal(3, ky_db_data.QuerySignCnt(sign, "", "", day.ToString("yyyy-MM-dd"), day.ToString("yyyy-MM-dd") + " 23:59:59", "", ""));
+
+        string bare = Notes.TempDir();
+        Assert.True(KYCommon.FileStored(Notes.FsnWithoutImages(bare, "c.FSN", day, "BA" + sign, "BA" + sign), "", "B02", "N02", true, out count, out date));
+        Assert.True(KYCommon.FileStored(Notes.FsnWithoutImages(bare, "d.FSN", day, "BA" + sign), "", "B02", "N02", false, out count, out date));
+        Assert.Equal(1, count);
+        Assert.Equal(3, ky_db_data.QuerySignCnt("BA" + sign, "", "", day.ToString("yyyy-MM-dd"), day.ToString("yyyy-MM-dd") + " 23:59:59", "B02", "N02"));
     }
 }

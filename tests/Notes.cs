@@ -46,7 +46,21 @@ public static class Notes
         return file;
     }
 
+    //无图像 FSN: 文件头图像标志为 0, 记录只有前 100 字节
+    public static string FsnWithoutImages(string dir, string name, DateTime date, params string[] signs)
+    {
+        byte[] fsn = File.ReadAllBytes(Fsn(dir, name, date, signs));
+        byte[] bare = new byte[32 + 100 * signs.Length];
+        Array.Copy(fsn, bare, 32);
+        bare[10] = 0;
+        for (int i = 0; i < signs.Length; i++)
+            Array.Copy(fsn, 32 + 1644 * i, bare, 32 + 100 * i, 100);
+        File.WriteAllBytes(Path.Combine(dir, name), bare);
+        return Path.Combine(dir, name);
+    }
+
     //DAT: 12 字节头, 1632 字节记录 (见 KYDataLayer1)
+    //每项 "冠字号[:业务类型[:错误码]]"
     public static string Dat(string dir, string name, DateTime date, params string[] signsAndBusiness)
     {
         MemoryStream ms = new MemoryStream();
@@ -54,7 +68,7 @@ public static class Notes
         for (int i = 0; i < signsAndBusiness.Length; i++)
         {
             string[] parts = signsAndBusiness[i].Split(':');
-            string fields = date.AddSeconds(2 * i).ToString("yyyyMMddHHmmss") + parts[0].PadRight(12) + "CNY" + "2005" + "0050" + "1" + "0000"
+            string fields = date.AddSeconds(2 * i).ToString("yyyyMMddHHmmss") + parts[0].PadRight(12) + "CNY" + "2005" + "0050" + "1" + (parts.Length > 2 ? parts[2] : "0000")
                 + Machine.PadRight(24) + "0001".PadRight(8) + (parts.Length > 1 ? parts[1] : " ");
             ms.Write(Encoding.ASCII.GetBytes(fields.PadRight(96)), 0, 96);
             ms.Write(Image(), 0, 1536);

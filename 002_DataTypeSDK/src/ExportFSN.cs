@@ -320,7 +320,7 @@ namespace DataTypeSDK
                                         }
                                         else if (SignTable.IndexOf(signType.Sign[m]) == -1)
                                         {
-                                            valueFlag = true;
+                                            valueFlag = false;
                                         }
                                     }
                                     if (valueFlag)
@@ -393,8 +393,10 @@ namespace DataTypeSDK
                         if (!fsnHead.HaveImg)
                         {
                             // Files without images carry 100-byte records. The converter still
-                            // fills a full 1644-byte output record.
+                            // fills a full 1644-byte output record, so the output header gets the
+                            // image flag.
                             ms = new byte[100];
+                            br[10] = 1;
                         }
                         string denomination = "K";
                         for (int j = 0; j < fsnHead.Count; j++)
@@ -516,6 +518,7 @@ namespace DataTypeSDK
                         if (!fsnHead.HaveImg)
                         {
                             ms = new byte[100];
+                            br[10] = 1;
                         }
                         string denomination = "K";
                         for (int j = 0; j < fsnHead.Count; j++)
@@ -632,6 +635,7 @@ namespace DataTypeSDK
                         if (!fsnHead.HaveImg)
                         {
                             ms = new byte[100];
+                            br[10] = 1;
                         }
 
                         for (int j = 0; j < fsnHead.Count; j++)
@@ -886,7 +890,8 @@ namespace DataTypeSDK
                     System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.Quality;
                     System.Drawing.Imaging.EncoderParameter encoderParam = new System.Drawing.Imaging.EncoderParameter(encoder, (long)10);
                     encoderParams.Param[0] = encoderParam;
-                    nImg.Save(fileName, jpegencoder, encoderParams);
+                    using (FileStream fs = new FileStream(fileName, FileMode.Create))
+                        nImg.Save(fs, jpegencoder, encoderParams);
                     return true;
                 }
 

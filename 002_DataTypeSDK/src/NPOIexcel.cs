@@ -320,19 +320,22 @@ namespace DataTypeSDK
                                             image = KYDataLayer1.ToGrayBitmap(KYDataLayer1.ToImageData(((byte[])dgv.Rows[i].Cells[k].Value)), height, width);
                                             // The file is named after the grid row index, so each
                                             // row gets its own file inside one export.
-                                            image.Save(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                            using (FileStream fs = new FileStream(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", FileMode.Create))
+                                                image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                                         }
                                         else if (dgv.Rows[i].Cells["kImageType"].Value.ToString() == "JPG")
                                         {
                                             MemoryStream ms = new MemoryStream((byte[])dgv.Rows[i].Cells[k].Value);
                                             System.Drawing.Image myImage = System.Drawing.Image.FromStream(ms);
                                             image = (Bitmap)myImage;
-                                            image.Save(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                            using (FileStream fs = new FileStream(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", FileMode.Create))
+                                                image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                                         }
                                         else if (dgv.Rows[i].Cells["kImageType"].Value.ToString() == "16BMP")
                                         {
                                             image = KYDataLayer1.ToGrayBitmap(KYDataLayer1.ToImageData16((byte[])dgv.Rows[i].Cells[k].Value, dgv.Rows[i].Cells["kSign"].Value.ToString().Trim().Length), 240, 22); 
-                                            image.Save(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                            using (FileStream fs = new FileStream(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", FileMode.Create))
+                                                image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                                         }
 
                                         // Stretches the picture over one cell exactly: column j to
@@ -505,14 +508,16 @@ namespace DataTypeSDK
                                         // The temp folder is not cleared or created here, so a
                                         // missing tmp folder makes the save throw, and old
                                         // "<row>.jpg" files can be picked up.
-                                        image.Save(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        using (FileStream fs = new FileStream(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", FileMode.Create))
+                                            image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     }
                                     else if (dgv.Rows[i].Cells["kImageType"].Value.ToString() == "JPG")
                                     {
                                         MemoryStream ms = new MemoryStream((byte[])dgv.Rows[i].Cells[j].Value);
                                         System.Drawing.Image myImage = System.Drawing.Image.FromStream(ms);
                                         image = (Bitmap)myImage;
-                                        image.Save(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        using (FileStream fs = new FileStream(TmpPath + "\\" + i.ToString(CultureInfo.InvariantCulture) + ".jpg", FileMode.Create))
+                                            image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                                     }
                                     try
                                     {

@@ -175,7 +175,8 @@ namespace DataTypeSDK
                    int height = 0x20;
                    System.Drawing.Bitmap image = KYDataLayer1.ToGrayBitmap(KYDataLayer1.ToImageData(buf), width, height);
 
-                    image.Save(picFileName, ImageFormat.Jpeg);
+                    using (FileStream fs = new FileStream(picFileName, FileMode.Create))
+                        image.Save(fs, ImageFormat.Jpeg);
                     image.Dispose();
                 }
                 else

@@ -137,13 +137,15 @@ namespace DataTypeSDK
                     int height = 0x20;
                     System.Drawing.Bitmap image = KYDataLayer1.ToGrayBitmap(KYDataLayer1.ToImageData(buf), width, height);
 
-                    image.Save(picFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    using (FileStream fs = new FileStream(picFileName, FileMode.Create))
+                        image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
                 else if (imageType == "JPG")
                 {
                     MemoryStream stream = new MemoryStream(buf);
                     System.Drawing.Image image2 = System.Drawing.Image.FromStream(stream);
-                    image2.Save(picFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    using (FileStream fs = new FileStream(picFileName, FileMode.Create))
+                        image2.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
                 else
                 {

@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace dorrelia.TortaTra.Framework.KYBLL
 {
@@ -205,7 +206,11 @@ namespace dorrelia.TortaTra.Framework.KYBLL
                 words[1] = (ushort)(date.Hour << 11 | date.Minute << 5 | date.Second >> 1);
             }
             words[2] = (ushort)(sign.True == "真币" ? 1 : 0);
-            ushort.TryParse(sign.ErrorCode, out words[3]);
+            //错误码按 '-' 分成至多三段; 含大写字母或以 "14" 开头的四位段为十六进制 (同 ExportFSN)
+            string[] errors = sign.ErrorCode.Split('-');
+            for (int i = 0; i < errors.Length && i < 3; i++)
+                ushort.TryParse(errors[i], Regex.IsMatch(errors[i], "[A-Z]") || (errors[i].Length == 4 && errors[i].StartsWith("14"))
+                    ? System.Globalization.NumberStyles.AllowHexSpecifier : System.Globalization.NumberStyles.None, null, out words[3 + i]);
             PutWords(words, 6, sign.Currency, 4);
             int version = Array.IndexOf(Versions, sign.Version);
             words[10] = (ushort)(version < 0 ? 9999 : version);

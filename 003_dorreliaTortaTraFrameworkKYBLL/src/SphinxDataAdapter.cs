@@ -14,8 +14,8 @@ namespace dorrelia.TortaTra.Framework.KYBLL
         {
             TotalCount = 0;
             MatchCount = 0;
-            string sphinxQuery = string.Format("{0};mode=extended;sort=extended:@id asc;range=kDate,{1},{2};offset={3};limit={4}",
-                query, UnixTime(timeFrom), UnixTime(timeEnd), (page - 1) * numShowPerPage, numShowPerPage);
+            string sphinxQuery = string.Format("{0};mode=extended;sort=extended:@id asc;range=kDate,{1},{2};offset={3};limit={4};maxmatches={5}",
+                query, UnixTime(timeFrom), UnixTime(timeEnd), (page - 1) * numShowPerPage, numShowPerPage, page * numShowPerPage);
             using (MySqlConnection connection = new MySqlConnection(DBUtility.DbHelperMySQL.connectionString))
             {
                 connection.Open();

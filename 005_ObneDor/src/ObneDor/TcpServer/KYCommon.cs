@@ -219,9 +219,13 @@ namespace ObneDor.TcpServer
                 if (fsnHead.IsFsnFile)
                 {
                     if (!fsnHead.HaveImg)
+                    {
                         bytesSignTypeL1 = new byte[100];
+                        count = (int)(oFile.Length - FSNhead) / 100;
+                        totalPage = (count + (numPerPage - 1)) / numPerPage;
+                    }
 
-                    long seek = (page - 1) * numPerPage * FSNsize;
+                    long seek = (page - 1) * numPerPage * bytesSignTypeL1.Length;
                     streamRevData.Seek(seek, SeekOrigin.Current);
 
                     for (long i = (page - 1) * numPerPage; i < fsnHead.Count && i < page * numPerPage; i++)
@@ -1099,7 +1103,7 @@ namespace ObneDor.TcpServer
                 }
                 else if (extend == ".FSN")
                 {
-                    totalImages = (int)(fileLength - FSNhead) / FSNsize;
+                    ReadFromFSNInPage(fileName, 1, 1, out p, out totalImages);
                 }
                 else if (extend == ".KY1")
                 {
@@ -1352,10 +1356,12 @@ namespace ObneDor.TcpServer
                                 KYDataLayer1.FsnToFsn2(bytesSign, nodeNumber, branchNumber, ref bytesSign2);
 
                                 // The output file is created only when the first record is ready,
-                                // and it gets the source's 32-byte header. A source with no
-                                // records therefore leaves no output file.
+                                // and it gets the source's 32-byte header with the image flag set,
+                                // as its records are FSNsize. A source with no records therefore
+                                // leaves no output file.
                                 if (!File.Exists(desFsn))
                                 {
+                                    bytesFSNHead[10] = 1;
                                     //兼容输入参数文件名是*.FSN还是*.DAT的情况
                                     using (FileStream writeStream = new FileStream(desFsn, FileMode.Create, FileAccess.Write))
                                     {
