@@ -33,6 +33,8 @@ public class FileOperationTests
         Assert.True(File.Exists(Path.Combine(des, "b(0).FSN")));
         Assert.True(File.Exists(Path.Combine(dir, "b.FSN")));
         Assert.Equal(7, new FileOperation().GetAllFileName(dir, "*.FSN").Count);
+        Touch(Path.Combine(dir, "Err Files"), "e.FSN");
+        Touch(Path.Combine(dir, "backup"), "k.FSN");
         Assert.Equal(7, FileOperation.GetAllFiles(dir).Length);
     }
 
@@ -47,10 +49,11 @@ public class FileOperationTests
         Assert.Equal(new[] { "new" }, Directory.GetDirectories(dir).Select(Path.GetFileName));
 
         string logs = Path.Combine(dir, "logs");
-        for (int i = 0; i < 12; i++)
-            Touch(logs, "2025010" + i.ToString("D2") + ".log");
+        for (int i = 1; i <= 12; i++)
+            Touch(logs, "202501" + i.ToString("D2") + ".log");
         FileOperation.WriteLog(logs, "采集完成");
-        Assert.Equal(10, Directory.GetFiles(logs).Length);
+        var kept = Enumerable.Range(4, 9).Select(i => "202501" + i.ToString("D2") + ".log").Concat(new[] { DateTime.Now.ToString("yyyyMMdd") + ".log" });
+        Assert.Equal(kept, Directory.GetFiles(logs).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Contains("采集完成", File.ReadAllText(Path.Combine(logs, DateTime.Now.ToString("yyyyMMdd") + ".log"), System.Text.Encoding.Default));
         FileOperation.DeleteFolder(logs);
         Assert.False(Directory.Exists(logs));
@@ -61,11 +64,11 @@ public class FileOperationTests
     public void RegistryValuesAreWrittenReadAndDeleted()
     {
         var registry = new RegistryHelper();
-        registry.SetRegistryData(Registry.CurrentUser, @"Software\DataCollectionTest\sub", "DiskName", "C:");
-        Assert.Equal("C:", registry.GetRegistryData(Registry.CurrentUser, @"Software\DataCollectionTest\sub", "DiskName"));
+        registry.SetRegistryData(Registry.CurrentUser, @"Software\DataCollectionTest\BarsKey", "DiskName", "C:");
+        Assert.Equal("C:", registry.GetRegistryData(Registry.CurrentUser, @"Software\DataCollectionTest\BarsKey", "DiskName"));
         Assert.Equal("", registry.GetRegistryData(Registry.CurrentUser, @"Software\DataCollectionTest\None", "DiskName"));
-        Assert.True(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "sub"));
-        registry.DeleteRegist(Registry.CurrentUser, @"Software\DataCollectionTest", "sub");
-        Assert.False(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "sub"));
+        Assert.True(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey"));
+        registry.DeleteRegist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey");
+        Assert.False(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey"));
     }
 }

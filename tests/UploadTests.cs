@@ -68,6 +68,10 @@ public class UploadTests
         Assert.False(File.Exists(Path.Combine(dir, "same.FSN")));
         Assert.Contains("same.FSN", sftp.GetFileList("").Cast<string>());
         Assert.DoesNotContain("same.FSN.tmp", sftp.GetFileList(".").Cast<string>());
+        Assert.True(new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", passwork = "sftppass", RemoteDir = "upload/" }.UploadFile(LocalFile(dir, "dir.FSN", "in upload"), true));
+        Assert.Equal("in upload", File.ReadAllText("/home/sftpuser/upload/dir.FSN"));
+        Assert.False(new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", passwork = "sftppass", RemoteDir = "/" }.UploadFile(LocalFile(dir, "root.FSN", "x"), true));
+        Assert.True(File.Exists(Path.Combine(dir, "root.FSN")));
         Assert.False(new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", passwork = "wrong" }.IsCanConnect());
         Assert.False(new SFTPTest { host = "127.0.0.1", port = 2, user = "sftpuser", passwork = "sftppass" }.IsCanConnect());
     }
@@ -76,12 +80,22 @@ public class UploadTests
     public void SftpWithAPuttyKeyUploadsSeveralFiles()
     {
         string dir = Notes.TempDir();
-        var sftp = new SFTPTest { host = "127.0.0.1", port = 22, user = "sftpuser", isKeyAuthentication = true, IdentityFile = "/srv/sftp-test/id_rsa.ppk", RemoteDir = "upload" };
+        var sftp = new SFTPTest { host = "127.0.0.1", port = 2222, user = "sftpuser", isKeyAuthentication = true, IdentityFile = "/srv/sftp-test/id_rsa.ppk", RemoteDir = "upload" };
         var files = new List<string> { LocalFile(dir, "k1.FSN", "k1"), LocalFile(dir, "k2.FSN", "k2") };
         Assert.True(sftp.UploadFiles(files, true));
         Assert.All(files, f => Assert.False(File.Exists(f)));
         Assert.True(sftp.UploadFiles(new List<string> { LocalFile(dir, "k2.FSN", "k2 again") }, false));
         Assert.Equal(new[] { "k1.FSN", "k2.FSN" }, sftp.GetFileList("upload").Cast<string>().Where(n => n.StartsWith("k")).OrderBy(n => n));
         Assert.Equal("k2 again", File.ReadAllText("/home/sftpuser/upload/k2.FSN"));
+    }
+
+    [Fact]
+    public void SftpUploadFilesFailsAndKeepsTheFilesWhenItCannotLogIn()
+    {
+        var files = new List<string> { LocalFile(Notes.TempDir(), "w1.FSN", "w1") };
+        Assert.False(new SFTPTest { host = "127.0.0.1", port = 2222, user = "sftpuser", passwork = "wrong" }.UploadFiles(files, true));
+        Assert.False(new SFTPTest { host = "127.0.0.1", port = 2, user = "sftpuser", passwork = "sftppass" }.UploadFiles(files, true));
+        Assert.True(File.Exists(files[0]));
+        Assert.False(File.Exists("/home/sftpuser/w1.FSN"));
     }
 }

@@ -97,7 +97,7 @@ namespace DataTypeSDK
             for (int i = 0; i < dirs.Length; i++)
             {
                 // Skips the subfolders by comparing whole path strings built from dir.
-                if (dirs[i] != dir + "\\Err Files" && dirs[i] != dir + "\\backup")
+                if (dirs[i] != Path.Combine(dir, "Err Files") && dirs[i] != Path.Combine(dir, "backup"))
                 {
                     string[] temp = Directory.GetFiles(dirs[i]);
                     if (temp.Length > 0)
@@ -142,11 +142,12 @@ namespace DataTypeSDK
             }
             // Counts every file in path after the write, so today's file is one of those kept.
             string[] files = Directory.GetFiles(path);
+            Array.Sort(files, StringComparer.Ordinal);
             // 日志子目录文件个数超过10，删除之前的文件
             if (files.Length > 10)
             {
-                // Keeps only the last ten entries that GetFiles returns: with 13 files, the first
-                // 3 are deleted.
+                // Keeps only the last ten names (yyyyMMdd.log sorts by date): with 13 files, the
+                // first 3 are deleted.
                 for (int i = 0; i < files.Length - 10; i++)
                 {
                     File.Delete(files[i]);

@@ -56,7 +56,7 @@ namespace DataTypeSDK
             string[] regName = aimdir.GetSubKeyNames();
             foreach (string na in regName)
             {
-                if (na == name)
+                if (string.Equals(na, name, System.StringComparison.OrdinalIgnoreCase))
                 {
                     aimdir.DeleteSubKeyTree(name);
                 }
@@ -70,11 +70,11 @@ namespace DataTypeSDK
         {
             bool result = false;
             RegistryKey aimdir = root.OpenSubKey(subkey, true);
-            // Checks subkey names, not value names, and compares them case-sensitively.
+            // Checks subkey names, not value names, ignoring case as the Windows registry does.
             string[] regName = aimdir.GetSubKeyNames();
             foreach (string na in regName)
             {
-                if (na == name)
+                if (string.Equals(na, name, System.StringComparison.OrdinalIgnoreCase))
                 {
                     result = true;
                     return result;

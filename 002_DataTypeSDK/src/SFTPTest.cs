@@ -47,28 +47,27 @@ namespace DataTypeSDK
                 // RemoteDir is joined with no separator here, so it must already end with "/" when
                 // it is not empty.
                 string tempRemoteFile = RemoteDir + Path.GetFileName(file) + ".tmp";
-                client.Upload(file, tempRemoteFile);
-                // An empty RemoteDir is set to "." for listing, and that change persists on this
-                // instance.
-                if (RemoteDir == "") RemoteDir = ".";
-                var files = client.GetFileList(RemoteDir);
+                string remoteFile = RemoteDir + Path.GetFileName(file);
+                if (!client.Upload(file, tempRemoteFile))
+                    return false;
+                // An empty RemoteDir lists the login folder as ".".
+                var files = client.GetFileList(RemoteDir == "" ? "." : RemoteDir);
                 // The existing target is deleted before the rename because the rename is not
                 // guaranteed to overwrite. A null listing throws and the upload is reported as
                 // failed.
                 if (!files.Contains(Path.GetFileName(file)))
                 {
-                    client.Rename(tempRemoteFile, Path.GetFileName(file));//不存在的情况下，可直接重命名文件
+                    isSuccess = client.Rename(tempRemoteFile, remoteFile);//不存在的情况下，可直接重命名文件
                 }
                 else
                 {
-                    client.Delete(Path.GetFileName(file));
-                    client.Rename(tempRemoteFile, Path.GetFileName(file));//已存在的情况下，必须先删除服务器上存在的重名文件，然后再重命名文件
+                    client.Delete(remoteFile);
+                    isSuccess = client.Rename(tempRemoteFile, remoteFile);//已存在的情况下，必须先删除服务器上存在的重名文件，然后再重命名文件
                 }
 
-                // The local file is deleted only after a successful rename sequence. Note that
-                // helper failures return false rather than throwing, so they do not reach the
-                // catch.
-                if (deleteSorceFile)
+                // The local file is deleted only after a successful upload and rename. Helper
+                // failures return false rather than throwing, so they are checked here.
+                if (deleteSorceFile && isSuccess)
                 {
                     File.Delete(file);
                 }
@@ -109,17 +108,17 @@ namespace DataTypeSDK
            // 连接FTP服务器
             try
             { 
-                // A connect failure is logged and the method still returns true, because no
-                // exception escapes this inner block.
+                // A connect failure is logged and the method returns false.
                 bool connected = false;
             try
             {
-                if (!client.Connected) client.Connect();
+                if (!client.Connected) client.Connect(port);
                 connected = true;
             }
             catch (Exception ex)
             {
                 MyLog.UploadLog("SFTP," + ex.Message);
+                isSuccess = false;
             }
             if (connected)
             {
@@ -134,8 +133,7 @@ namespace DataTypeSDK
                         tempRemoteFile = RemoteDir + "/" + Path.GetFileName(file) + ".tmp";
                         newFileName = RemoteDir + "/" + Path.GetFileName(file);
                     }
-                    // A failed upload is silently skipped. It is neither logged nor counted as a
-                    // failure.
+                    // A failed upload is skipped and counted as a failure; the local file stays.
                     if(client.Upload(file, tempRemoteFile))//上传临时文件
                     {
                         // Once RemoteDir becomes ".", later files in the loop use the "./" prefix
@@ -160,6 +158,8 @@ namespace DataTypeSDK
                             File.Delete(file);
                         }
                     }
+                    else
+                        isSuccess = false;
                 }
             }
             }
