@@ -1,15 +1,34 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BraveVan;
 using ObneDor.TcpServer;
 using Xunit;
 
+//单独运行, 以便测量本进程的 CPU 时间
+[CollectionDefinition("Protocol", DisableParallelization = true)]
+public class ProtocolCollection
+{
+}
+
+[Collection("Protocol")]
 public class ProtocolTests
 {
     static readonly string Gzhm = Path.Combine(Application.StartupPath, "GZHM files");
+    static readonly byte[] BankCode = Encoding.ASCII.GetBytes("BOC000000001");
+
+    //三个柜员, 其余 93 项为空
+    static byte[] Tellers()
+    {
+        byte[] list = new byte[1536];
+        for (int i = 0; i < 3; i++)
+            Encoding.ASCII.GetBytes("T000000" + i + "P000000" + i).CopyTo(list, i * 16);
+        return list;
+    }
 
     static byte[] WaitingFile(string name)
     {
@@ -41,6 +60,8 @@ public class ProtocolTests
         Assert.Equal("", fileName);
         Assert.True(KYClient.SendComm3("127.0.0.1", port, out message));
         Assert.StartsWith("9000A101010", KYClient.SendComm5("127.0.0.1", port, out message));
+        Assert.True(KYClient.SendComm4("127.0.0.1", port, Tellers(), 3, out message));
+        Assert.True(KYClient.SendComm6("127.0.0.1", port, out message, BankCode));
     }
 
     [Fact]
@@ -68,6 +89,15 @@ public class ProtocolTests
         try
         {
             FetchAndConfirm(16102, "CNYGZHM_20260101_9K0001.DAT", data);
+            WaitingFile("CNYGZHM_20260101_9K0002.DAT");
+            File.Delete(Path.Combine(Gzhm, "err", "CNYGZHM_20260101_9K0002.DAT.err"));
+            int length;
+            string fileName, message;
+            Assert.True(KYClient.SendComm0("127.0.0.1", 16102, out length, out fileName));
+            KYClient.SendComm7("127.0.0.1", 16102, false, out message);
+            Assert.True(KYClient.SendComm0("127.0.0.1", 16102, out length, out fileName));
+            Assert.Equal("", fileName);
+            Assert.True(File.Exists(Path.Combine(Gzhm, "err", "CNYGZHM_20260101_9K0002.DAT.err")));
         }
         finally
         {
@@ -93,6 +123,19 @@ public class ProtocolTests
         Assert.True(client.SendComm0(out length, out fileName));
         Assert.Equal("", fileName);
         Assert.False(File.Exists(Path.Combine(Gzhm, "a.KY0")));
+        Assert.True(client.SendComm4(Tellers(), 3));
+        Assert.True(client.SendComm6(BankCode));
+
+        client.Close();
+        Thread.Sleep(300);
+        TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+        Thread.Sleep(1000);
+        Assert.True(Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500));
+        server.Stop();
+        server.StartListenling("127.0.0.1", 16103);
+        client = new KyTcpClient { IP = "127.0.0.1", Port = 16103 };
+        Assert.True(client.SendComm3());
+        server.Stop();
     }
 
     [Fact]
@@ -101,7 +144,8 @@ public class ProtocolTests
         string file = Path.GetTempFileName();
         byte[] data = Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray();
         File.WriteAllBytes(file, data);
-        Directory.CreateDirectory(Path.Combine(Application.StartupPath, "pic"));
+        if (Directory.Exists(Path.Combine(Application.StartupPath, "pic")))
+            Directory.Delete(Path.Combine(Application.StartupPath, "pic"), true);
         var machine = new CountingMachine(16104, file);
         machine.Start();
         try

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Net;
@@ -10,6 +11,7 @@ using System.Management;
 
 
 using KyBll;
+using ObneDor.TcpServer;
 using ObneDor.TcpServer.Common;
 
 namespace BraveVan
@@ -69,7 +71,15 @@ namespace BraveVan
         {
             while (true)
             {
-                Socket sokConnection = socketWatch.Accept();        
+                Socket sokConnection;
+                try
+                {
+                    sokConnection = socketWatch.Accept();
+                }
+                catch (Exception)
+                {
+                    return;//监听套接字已关闭 (Stop)
+                }
                 string strendpoint = sokConnection.RemoteEndPoint.ToString();
                 string[] endpoints = strendpoint.Split(":".ToCharArray());
                 if (!dict.ContainsKey(sokConnection.RemoteEndPoint.ToString()))
@@ -100,6 +110,8 @@ namespace BraveVan
 
                     int bytesRead = -1;
                     bytesRead = sokClient.Receive(buffer);//Receive  Socket方法
+                    if (bytesRead == 0)
+                        throw new SocketException((int)SocketError.ConnectionReset);//客户端已关闭连接
 
                     if (bytesRead == 4 && BitConverter.ToUInt32(buffer, 0) == 0xFFAA5500)
                     {
@@ -175,6 +187,7 @@ namespace BraveVan
 
                                 Byte[] byData = new Byte[1024 + 256 + 256];
                                 sokClient.Receive(byData);
+                                sokClient.Send(BitConverter.GetBytes(KYCommon.BuilderTells(byData).Count(t => t.Teller != "")));
                             }
                             else if (command == 0xF0000005)
                             {
@@ -191,6 +204,8 @@ namespace BraveVan
                             {
                                //6:反馈时钟
                                sokClient.Send(KYCommand.CommReplyOK);
+                               byte[] bankCode = new byte[12];
+                               sokClient.Send(BitConverter.GetBytes(sokClient.Receive(bankCode)));
                             }
                             else if (command == 0xF0000007)
                             {
@@ -240,12 +255,14 @@ namespace BraveVan
 
         public void Stop()
         {
-            foreach (KeyValuePair<string, Socket> kvp in dict)
+            //先取下两个集合的副本: 关闭套接字后, RecMsg 线程会从集合中移除自己
+            List<KeyValuePair<string, Thread>> threads = new List<KeyValuePair<string, Thread>>(dictThread);
+            foreach (KeyValuePair<string, Socket> kvp in new List<KeyValuePair<string, Socket>>(dict))
             {
                 kvp.Value.Close();
             }
             dict.Clear();
-            foreach (KeyValuePair<string, Thread> kvp in dictThread)
+            foreach (KeyValuePair<string, Thread> kvp in threads)
             {
                 kvp.Value.Abort();
             }

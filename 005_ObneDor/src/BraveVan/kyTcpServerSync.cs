@@ -134,10 +134,10 @@ namespace BraveVan
                                 {
                                     networkStream.Write(KYCommand.CommReplyOK, 0, 4);
                                 }
-                                if (fileName != "" && File.Exists(fileName))
+                                if (fileName != "" && File.Exists(GZHM_filePath + @"\" + fileName))
                                 {
                                     string fname = Path.GetFileName(fileName);
-                                    File.Move(fileName, errFile + "\\" + fname + ".err");
+                                    File.Move(GZHM_filePath + @"\" + fileName, errFile + "\\" + fname + ".err");
                                 }
                                 if (networkStream.CanWrite)
                                 {
@@ -212,16 +212,16 @@ namespace BraveVan
                                     networkStream.Write(KYCommand.CommReplyOK, 0, 4);
                                 }
                                 byte[] bufRecCounterList = null;
+                                int tellCount = 0;
                                 if (networkStream.CanRead)
                                 {
                                     bufRecCounterList = new byte[1536];
                                     networkStream.Read(bufRecCounterList, 0, 1536);
-                                    KYCommon.BuilderTells(bufRecCounterList);
+                                    tellCount = KYCommon.BuilderTells(bufRecCounterList).Count(t => t.Teller != "");
                                 }
                                 if (networkStream.CanWrite)
                                 {
-                                    byte[] buf = new byte[1] { 06 };
-                                    networkStream.Write(buf, 0, 1);
+                                    networkStream.Write(BitConverter.GetBytes(tellCount), 0, 4);
                                 }
                             }//客户端请求命令5 获取机器的Mac
                             else if (Utility.CompareBytes(_bufferReceiveCommand, KYCommand.Comm5))
@@ -241,6 +241,11 @@ namespace BraveVan
                                 if (networkStream.CanWrite)
                                 {
                                     networkStream.Write(KYCommand.CommReplyOK, 0, 4);
+                                }
+                                if (networkStream.CanRead)
+                                {
+                                    byte[] bankCode = new byte[12];
+                                    networkStream.Write(BitConverter.GetBytes(networkStream.Read(bankCode, 0, 12)), 0, 4);
                                 }
                             }//客户端请求命令7 下载文件成功后，通知服务器下面的动作
                             else if (Utility.CompareBytes(_bufferReceiveCommand, KYCommand.Comm7))

@@ -571,6 +571,7 @@ namespace ObneDor.TcpServer
                         }
                         TimeSpan ts = DateTime.Now - dt;
 
+                        Directory.CreateDirectory(Application.StartupPath + "\\pic");
                         StreamWriter sw = new StreamWriter(Application.StartupPath + "\\pic\\" + DateTime.Now.ToString("yyyyMMdd") + ".txt",
                                                             true,
                                                             Encoding.Default);

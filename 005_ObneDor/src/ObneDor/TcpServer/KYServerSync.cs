@@ -337,6 +337,7 @@ namespace ObneDor.TcpServer
                                     networkStream.Write(KYCommand.CommReplyOK, 0, 4);
                                     Console.WriteLine("Write Command 4 OK");
                                 }
+                                int tellCount = 0;
                                 if (networkStream.CanRead)
                                 {
                                     Byte[] byData = new Byte[1024 + 256 + 256];
@@ -347,13 +348,13 @@ namespace ObneDor.TcpServer
                                     foreach (TellInfo tell in tells)
                                     {
                                         Console.WriteLine(tell.Teller);
+                                        if (tell.Teller != "") tellCount++;
                                     }
                                 }
 
                                 if (networkStream.CanWrite)
                                 {
-                                    Byte[] ca = new byte[1] { 0x06 };
-                                    networkStream.Write(ca, 0, 1);
+                                    networkStream.Write(BitConverter.GetBytes(tellCount), 0, 4);
                                     Console.WriteLine("Write Command 4 Data");
                                 }
                             }
@@ -383,6 +384,11 @@ namespace ObneDor.TcpServer
                                 {
                                     networkStream.Write(KYCommand.CommReplyOK, 0, 4);
                                     Console.WriteLine("Write Command 6 OK");
+                                }
+                                if (networkStream.CanRead)
+                                {
+                                    Byte[] bankCode = new Byte[12];
+                                    networkStream.Write(BitConverter.GetBytes(networkStream.Read(bankCode, 0, 12)), 0, 4);
                                 }
                             }
                             else if (Utility.CompareBytes(_command, KYCommand.Comm7))
