@@ -142,7 +142,7 @@ public class DataCollectionTests
         Assert.Equal((disk, "Local", savePath), (Settings.Default.DiskName, Settings.Default.LocalOrFtp, Settings.Default.FileSavePath));
         string userConfig = new ClientConfigPaths().GetUserConfigFilePath();
         Assert.Contains(savePath, File.ReadAllText(userConfig));
-        Assert.Equal(File.ReadAllText(userConfig), File.ReadAllText(Path.Combine(disk, "Contoso", "user.config")));
+        Assert.Equal(File.ReadAllText(userConfig), File.ReadAllText(Path.Combine(disk, "TortaTra", "user.config")));
         Assert.Equal(File.ReadAllText(userConfig), File.ReadAllText(Path.Combine(Path.GetDirectoryName(userConfig), "复件 user.config")));
         Assert.Equal("1", MySetting.GetProgramString("ReStart", true));
     }

@@ -245,6 +245,7 @@ namespace DataCollection.BaseWinForm
             else
             {
                 connected = false;
+                errorMessage = "无法连接到FTP站点";
             }
             return connected;
         }
@@ -346,11 +347,11 @@ namespace DataCollection.BaseWinForm
             string directory = fileName.Substring(0, fileName.Length - filename.Length);
             System.IO.File.Copy(fileName, directory + @"\复件 user.config", true);
 
-            if (!System.IO.Directory.Exists(DataCollection.Properties.Settings.Default.DiskName + @"\Contoso"))
+            if (!System.IO.Directory.Exists(DataCollection.Properties.Settings.Default.DiskName + @"\TortaTra"))
             {
-                System.IO.Directory.CreateDirectory(DataCollection.Properties.Settings.Default.DiskName + @"\Contoso");
+                System.IO.Directory.CreateDirectory(DataCollection.Properties.Settings.Default.DiskName + @"\TortaTra");
             }
-            System.IO.File.Copy(fileName, DataCollection.Properties.Settings.Default.DiskName + @"\Contoso\user.config", true);
+            System.IO.File.Copy(fileName, DataCollection.Properties.Settings.Default.DiskName + @"\TortaTra\user.config", true);
 
             MySetting.SetProgramValue("ReStart", 1, true);
             this.Close();

@@ -20,7 +20,7 @@ namespace DataCollection.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("C:")]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string DiskName {
             get {
                 return ((string)(this["DiskName"]));
