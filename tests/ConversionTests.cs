@@ -28,7 +28,8 @@ public class ConversionTests
 
     static void AssertJpeg(string path, int width, int height)
     {
-        using (var image = Image.FromStream(File.OpenRead(path)))
+        using (var stream = File.OpenRead(path))
+        using (var image = Image.FromStream(stream))
             Assert.Equal((ImageFormat.Jpeg.Guid, width, height), (image.RawFormat.Guid, image.Width, image.Height));
     }
 
