@@ -109,7 +109,7 @@ public class DataCollectionTests
         Directory.CreateDirectory(savePath);
         MySetting.userConfig = Path.Combine(disk, "config.ini");
         Settings.Default.FileCycleTime = 24;
-        string warning = null;
+        var warnings = new System.Collections.Generic.List<string>();
         using (var fileUpload = new FileUpload())
         {
             Call(fileUpload, "FileUpload_Load");
@@ -123,16 +123,23 @@ public class DataCollectionTests
                 {
                     if (open != fileUpload)
                     {
-                        warning = open.Text;
+                        warnings.Add(open.Text);
                         open.Close();
-                        closer.Stop();
                         return;
                     }
                 }
             };
             closer.Start();
+            //空的最大记录数、空的图片保存天数、空的保存路径: 各提示一次, 不保存
+            Control<TextBox>(fileUpload, "txb_FileMaxRecord").Text = "";
             Call(fileUpload, "btn_OK_Click");
-            Assert.Equal("提示", warning);
+            Control<TextBox>(fileUpload, "txb_FileMaxRecord").Text = "1000";
+            Control<TextBox>(fileUpload, "txb_day").Text = "";
+            Call(fileUpload, "btn_OK_Click");
+            Control<TextBox>(fileUpload, "txb_day").Text = "30";
+            Call(fileUpload, "btn_OK_Click");
+            closer.Stop();
+            Assert.Equal(new[] { "提示", "提示", "提示" }, warnings);
             Assert.False(File.Exists(MySetting.userConfig));
 
             Control<TextBox>(fileUpload, "txb_FileSavePath").Text = savePath;

@@ -44,6 +44,8 @@ namespace DataCollection
                 {
                     File.Delete(UserPath);
                 }
+                // A user who never saved settings has no user.config folder yet.
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(UserPath));
                 File.Copy(SourceFile, UserPath,true);
                 // SystemUser is written before the restart so the relaunched copy skips this
                 // branch instead of copying and restarting again.
@@ -87,10 +89,17 @@ namespace DataCollection
                 {
                     // Matching both executable path and a different process id means a copy
                     // started from another folder is not counted as a duplicate.
-                    if (Process.GetCurrentProcess().MainModule.FileName == p.MainModule.FileName && Process.GetCurrentProcess().Id != p.Id)
-                    {//出现重复打开
-                        isFind = true;
-                        break;
+                    try
+                    {
+                        if (Process.GetCurrentProcess().MainModule.FileName == p.MainModule.FileName && Process.GetCurrentProcess().Id != p.Id)
+                        {//出现重复打开
+                            isFind = true;
+                            break;
+                        }
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        //其他用户的进程读不到主模块, 不算重复打开
                     }
                 }
                 if (!isFind)
@@ -149,7 +158,9 @@ namespace DataCollection
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.CreateNoWindow = false;
                 process.Start();
-                process.WaitForExit();
+                // This copy exits at once, so the copy that ReStart.bat starts after its wait
+                // does not find it running.
+                Application.Exit();
                 return;
             }
 

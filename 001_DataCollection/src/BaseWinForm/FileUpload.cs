@@ -273,11 +273,21 @@ namespace DataCollection.BaseWinForm
             {
                 DataCollection.Properties.Settings.Default.FileCycleTime = int.Parse(cmb_FileCycleTime.Text);
             }
-            DataCollection.Properties.Settings.Default.FileMaxRecord = int.Parse(txb_FileMaxRecord.Text.Trim());
+            if (!int.TryParse(txb_FileMaxRecord.Text.Trim(), out int fileMaxRecord))
+            {
+                MessageBox.Show("请设置文件最大记录数！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+            DataCollection.Properties.Settings.Default.FileMaxRecord = fileMaxRecord;
             DataCollection.Properties.Settings.Default.DistinguishBusinessType = chk_DistinguishBusinessType.Checked;
             DataCollection.Properties.Settings.Default.DistinguishMachineMac = chk_DistinguishMachineMac.Checked;
             DataCollection.Properties.Settings.Default.IsABC = chk_ABC.Checked;
-            DataCollection.Properties.Settings.Default.picSaveDay = int.Parse(txb_day.Text.Trim());
+            if (!int.TryParse(txb_day.Text.Trim(), out int picSaveDay))
+            {
+                MessageBox.Show("请设置图片保存时间！", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                return;
+            }
+            DataCollection.Properties.Settings.Default.picSaveDay = picSaveDay;
             DataCollection.Properties.Settings.Default.timeUpload1 = dt_TimeToUpload.Value.ToString("HH:mm:ss");
             DataCollection.Properties.Settings.Default.CreateDateFloder = chk_AutoCreateDateFloder.Checked;
             DataCollection.Properties.Settings.Default.BackupFiles = chk_backUpFiles.Checked;
@@ -514,7 +524,7 @@ namespace DataCollection.BaseWinForm
                     {
                         string[] str = txb_FTP.Text.Trim().Split(":".ToCharArray());
                         host = str[0];
-                        port = int.Parse(str[1]);
+                        int.TryParse(str[1], out port);//端口无效时为 0, 上传失败
                     }
 
                     SFTPTest sft = new SFTPTest();
