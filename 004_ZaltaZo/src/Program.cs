@@ -84,13 +84,15 @@ namespace ZaltaZo
                     try
                     {
                         HttpWebRequest request2 = (HttpWebRequest) WebRequest.Create(sourceUri);
-                        Stream responseStream = request2.GetResponse().GetResponseStream();
-                        byte[] buffer = new byte[0x200];
-                        for (int i = responseStream.Read(buffer, 0, buffer.Length); i > 0; i = responseStream.Read(buffer, 0, buffer.Length))
+                        using (Stream responseStream = request2.GetResponse().GetResponseStream())
                         {
-                            stream.Write(buffer, 0, i);
+                            byte[] buffer = new byte[0x200];
+                            for (int i = responseStream.Read(buffer, 0, buffer.Length); i > 0; i = responseStream.Read(buffer, 0, buffer.Length))
+                            {
+                                stream.Write(buffer, 0, i);
+                            }
+                            responseStream.Close();
                         }
-                        responseStream.Close();
                     }
                     catch (Exception exception2)
                     {
