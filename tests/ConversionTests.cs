@@ -124,10 +124,11 @@ public class ConversionTests
     public void AbcLinesAndPicturesAreWritten()
     {
         string dir = Notes.TempDir();
-        string abc = Path.Combine(dir, "out.txt");
-        Assert.True(ToABC.ToAbc(Notes.Fsn(dir, "a.FSN", Day, "AB?0000001"), abc, dir, 0, "123456", "9000A"));
+        string abc = Path.Combine(dir, "out.txt"), pictures = Path.Combine(dir, "pic dir");
+        Assert.True(ToABC.ToAbc(Notes.Fsn(dir, "a.FSN", Day, "AB?0000001"), abc, pictures, 0, "123456", "9000A"));
         string[] fields = File.ReadAllLines(abc).Single().Split(new[] { "|!" }, StringSplitOptions.None);
         Assert.Equal(new[] { "20260315", "090000", "CNY", "3", "100", "80", "AB_0000001", "1", "RALRINEX-9000A0000123456" }, fields.Take(9));
+        Assert.StartsWith(pictures + "\\", fields.Last());
         Assert.EndsWith("RALRINEX-9000A0000123456_" + DateTime.Now.ToString("yyyyMMdd") + "_00000001.jpg", fields.Last());
         AssertJpeg(fields.Last(), 384, 32);
     }
@@ -137,12 +138,12 @@ public class ConversionTests
     {
         string dir = Notes.TempDir();
         string ky = Path.Combine(dir, "out.csv");
-        var written = ToKYFile.ToKY(Notes.Fsn(dir, "a.FSN", Day, "AB00000001", "AB00000002"), ky, dir, 0);
+        var written = ToKYFile.ToKY(Notes.Fsn(dir, "a.FSN", Day, "AB00000001", "AB00000002"), ky, Path.Combine(dir, "pic dir"), 0);
         string[] lines = File.ReadAllLines(ky);
         Assert.Equal(2, lines.Length);
         Assert.StartsWith("20260315090000,AB00000001,2015,CNY,100,真币,," + Notes.Machine + ",", lines[0]);
         string picture = lines[1].Split(',').Last();
-        Assert.EndsWith("9000A123456_20260315_00000002.jpg", picture);
+        Assert.Equal(Path.Combine(dir, "pic dir") + "\\20260315\\090000\\9000A123456_20260315_00000002.jpg", picture);
         Assert.Equal("Local," + picture, System.Text.Encoding.ASCII.GetString(written[1].imageData));
         AssertJpeg(picture, 384, 32);
         Assert.Empty(ToKYFile.ToKY(Path.Combine(dir, "a.TXT"), ky, dir, 0));

@@ -70,5 +70,7 @@ public class FileOperationTests
         Assert.True(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey"));
         registry.DeleteRegist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey");
         Assert.False(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest", "BarsKey"));
+        registry.DeleteRegist(Registry.CurrentUser, @"Software\DataCollectionTest\None", "BarsKey");
+        Assert.False(registry.IsRegistryExist(Registry.CurrentUser, @"Software\DataCollectionTest\None", "BarsKey"));
     }
 }

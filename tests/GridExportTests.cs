@@ -20,8 +20,9 @@ public class GridExportTests
         for (int i = 0; i < signs.Length; i++)
         {
             int row = dgv.Rows.Add();
-            if (selectColumn)
-                dgv.Rows[row].Cells["kSelected"].Value = i % 2 == 0;
+            //未勾选过的单元格为 null
+            if (selectColumn && i % 2 == 0)
+                dgv.Rows[row].Cells["kSelected"].Value = true;
             dgv.Rows[row].Cells["kSign"].Value = signs[i];
             dgv.Rows[row].Cells["kValue"].Value = "100";
             dgv.Rows[row].Cells["kMachineType"].Value = "A类点钞机";
@@ -58,7 +59,8 @@ public class GridExportTests
     public void GridIsExportedToExcelAndAppended()
     {
         string file = Path.Combine(Notes.TempDir(), "g.xls");
-        NPOIexcel.ExportExcel(WithPictures(Grid(true, "A1", "A2", "A3")), file, "admin", "冠字号码查询", true);
+        File.WriteAllBytes(file, new byte[1 << 20]);//更长的旧文件
+        NPOIexcel.ExportExcel(WithPictures(Grid(true, "A1", "A2", null)), file, "admin", "冠字号码查询", true);
         NPOIexcel.AppendExcel(WithPictures(Grid(false, "B1")), file);
         HSSFWorkbook workbook;
         using (var stream = File.OpenRead(file))
@@ -69,8 +71,9 @@ public class GridExportTests
         Assert.Equal("冠字号码查询", sheet.GetRow(0).GetCell(0).StringCellValue);
         Assert.Equal("冠字号码", sheet.GetRow(1).GetCell(1).StringCellValue);
         Assert.Equal(("A1", 100.0), (sheet.GetRow(2).GetCell(1).StringCellValue, sheet.GetRow(2).GetCell(2).NumericCellValue));
-        Assert.Equal("A3", sheet.GetRow(3).GetCell(1).StringCellValue);
+        Assert.Equal(("", 100.0, "A类点钞机"), (sheet.GetRow(3).GetCell(1).StringCellValue, sheet.GetRow(3).GetCell(2).NumericCellValue, sheet.GetRow(3).GetCell(3).StringCellValue));
         Assert.Equal(("B1", "A类点钞机"), (sheet.GetRow(4).GetCell(1).StringCellValue, sheet.GetRow(4).GetCell(3).StringCellValue));
         Assert.Equal(4, sheet.LastRowNum);
+        Assert.True(new FileInfo(file).Length < 1 << 20);
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -40,8 +41,9 @@ public class UploadTests
 
         FtpTest.LocalPath = dir;
         Directory.CreateDirectory(Path.Combine(dir, "upload"));
-        FtpTest.DownLoadFile("upload/two.FSN");
+        Assert.True(FtpTest.DownLoadFile("upload/two.FSN"));
         Assert.Equal("two", File.ReadAllText(Path.Combine(dir, "upload", "two.FSN")));
+        Assert.False(FtpTest.DownLoadFile("upload/none.FSN"));
         Assert.True(FtpTest.FtpMakeDir("made"));
         Assert.True(Directory.Exists("/home/ftpuser/upload/made"));
         Assert.False(FtpTest.FtpMakeDir("made"));
@@ -53,7 +55,9 @@ public class UploadTests
         Ftp("wrong");
         Assert.False(FtpTest.CanConnect());
         Assert.Null(FtpTest.GetFileList());
-        Assert.False(FtpTest.UploadFile(LocalFile(Notes.TempDir(), "x.FSN", "x")));
+        string file = LocalFile(Notes.TempDir(), "x.FSN", "x");
+        Assert.False(FtpTest.UploadFile(file));
+        File.AppendAllText(file, "y");//下一周期仍可续写等待上传的文件
     }
 
     [Fact]
@@ -95,6 +99,7 @@ public class UploadTests
         var files = new List<string> { LocalFile(Notes.TempDir(), "w1.FSN", "w1") };
         Assert.False(new SFTPTest { host = "127.0.0.1", port = 2222, user = "sftpuser", passwork = "wrong" }.UploadFiles(files, true));
         Assert.False(new SFTPTest { host = "127.0.0.1", port = 2, user = "sftpuser", passwork = "sftppass" }.UploadFiles(files, true));
+        Assert.ThrowsAny<Exception>(() => new SFTPHelper(new SshConnectionInfo { Host = "127.0.0.1", User = "sftpuser", Pass = "sftppass", Port = 2 }).Connect());
         Assert.True(File.Exists(files[0]));
         Assert.False(File.Exists("/home/sftpuser/w1.FSN"));
     }

@@ -850,6 +850,7 @@ namespace DataTypeSDK
                         Bitmap bmpGray = KYDataLayer1.ToGrayBitmap(KYDataLayer1.ToImageData(tmp[i].imageData), 384, 32);
                         string nFileName = string.Format("{0}\\{1:D3}.jpg", picturePath, i);
                         SaveBmpToJpg(bmpGray, nFileName);
+                        bmpGray.Dispose();
                     }
                     ZipClass zip = new ZipClass();
                     // The archive takes the source file's name with a .ZIP extension, in the

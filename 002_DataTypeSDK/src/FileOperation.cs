@@ -183,6 +183,7 @@ namespace DataTypeSDK
         /// </summary>
         /// <param name="content">文本信息</param>
         /// <param name="file">具体文件路径</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public static void ShareWrite(string content, string file)
         {
             // Append creates the file if it is missing. ReadWrite sharing lets other writers and

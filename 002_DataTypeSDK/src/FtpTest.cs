@@ -24,7 +24,7 @@ namespace DataTypeSDK
         /// 文件下载
         /// </summary>
         /// <param name="filename"></param>
-        public static void DownLoadFile(string filename)
+        public static bool DownLoadFile(string filename)
         {
             // The file name is appended to the server root. FtpRemotePath is not used here.
             FtpWebRequest reqFtp = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + FtpAddress + "/" + filename));
@@ -64,7 +64,9 @@ namespace DataTypeSDK
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                return false;
             }
+            return true;
         }
         #endregion
         #region "文件列表获取"
@@ -158,8 +160,7 @@ namespace DataTypeSDK
         {
             bool IsUploadSuccess = true;
             FileInfo fi = new FileInfo(localFile);
-            // The stream is closed only on the success path, so an exception leaves the local file
-            // open.
+            // The stream is closed on both paths, so a failed upload leaves the local file free.
             FileStream fsr = fi.OpenRead();
             long fileLength = fsr.Length;
             // The upload goes to "<name>.tmp" and is then renamed, so the final name appears only
@@ -208,6 +209,8 @@ namespace DataTypeSDK
             {
                 MyLog.UploadLog("FTP," + ex.ToString());
                 IsUploadSuccess = false;
+                fsr.Close();
+                ftpWebRequest.Abort();
             }
             return IsUploadSuccess;
         }

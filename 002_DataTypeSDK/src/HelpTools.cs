@@ -78,7 +78,7 @@ namespace DataTypeSDK
 
                     for (int i = 0; i < dgv.Rows.Count; i++)
                     {
-                        if (!isSelected || !thisPage || (bool)dgv.Rows[i].Cells["kSelected"].Value)
+                        if (!isSelected || !thisPage || Equals(dgv.Rows[i].Cells["kSelected"].Value, true))
                         {
                             string str = "";
                             for (int k = 0; k < dgv.Columns.Count; k++)
@@ -128,7 +128,7 @@ namespace DataTypeSDK
         [System.Runtime.InteropServices.DllImportAttribute("wininet.dll", EntryPoint = "InternetConnect")]
         public static extern int InternetConnect(int hInternetSession, string lpszServerName, int nProxyPort, string lpszUsername, string lpszPassword, int dwService, int dwFlags, int dwContext);
         [System.Runtime.InteropServices.DllImportAttribute("wininet.dll", EntryPoint = "FtpFindFirstFile", CharSet = System.Runtime.InteropServices.CharSet.Ansi)]
-        public static extern int FtpFindFirstFile(int hConnect, string lpszSearchFile, [System.Runtime.InteropServices.In()][System.Runtime.InteropServices.Out()] FileData dirData, ulong ulFlags, ulong ulContext);
+        public static extern int FtpFindFirstFile(int hConnect, string lpszSearchFile, [System.Runtime.InteropServices.In()][System.Runtime.InteropServices.Out()] FileData dirData, uint ulFlags, int ulContext);
         [System.Runtime.InteropServices.DllImportAttribute("wininet.dll", EntryPoint = "FtpGetFile")]
         public static extern int FtpGetFile(int hConnect, string lpszRemoteFile, string lpszNewFile, int fFailIfExists, int dwFlagsAndAttributes, uint dwFlags, int dwContext);
         [System.Runtime.InteropServices.DllImportAttribute("wininet.dll", EntryPoint = "FtpDeleteFile")]

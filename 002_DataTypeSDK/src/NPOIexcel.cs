@@ -62,7 +62,7 @@ namespace DataTypeSDK
                 int rowCnt = 0;
 
                 // Set when the grid has a "kSelected" check box column. Rows are then filtered on
-                // that cell's value, which is cast to bool and so must never be null.
+                // that cell's value; a cell never checked holds null and counts as not selected.
                 bool isSelected = false;
                 for (int i = 0; i < dgv.Columns.Count; i++)
                 {
@@ -94,7 +94,7 @@ namespace DataTypeSDK
                         // This path filters on kSelected whenever the column exists and ignores
                         // thisPage. The row loop further down also lets every row through when
                         // thisPage is false.
-                        if (!isSelected || (bool)dgv.Rows[i].Cells["kSelected"].Value)
+                        if (!isSelected || Equals(dgv.Rows[i].Cells["kSelected"].Value, true))
                         {
                             count++;
                             // ulong.Parse throws on an empty or negative value, which ends the
@@ -264,7 +264,7 @@ namespace DataTypeSDK
                 {
                     // With thisPage set and a kSelected column, only checked rows are exported.
                     // Otherwise every row goes out.
-                    if (!isSelected || !thisPage || (bool)dgv.Rows[i].Cells["kSelected"].Value)
+                    if (!isSelected || !thisPage || Equals(dgv.Rows[i].Cells["kSelected"].Value, true))
                     {
                         #region 增加一排
 
@@ -273,11 +273,9 @@ namespace DataTypeSDK
                         int j = 0;
                         for (int k = 0; k < dgv.Columns.Count; k++)
                         {
-                            // Skips hidden columns and the check box, but not hidden-type
-                            // filtering as in the header loop. Any other visible column type still
-                            // uses a cell here, so header and data columns line up only when every
-                            // visible column is text or image.
-                            if (!dgv.Columns[k].Visible || dgv.Columns[k].Name == "kSelected")
+                            // Skips hidden columns and, as the header loop does, every column that
+                            // is neither text nor image, so header and data columns line up.
+                            if (!dgv.Columns[k].Visible || !(dgv.Columns[k] is DataGridViewTextBoxColumn || dgv.Columns[k] is DataGridViewImageColumn))
                                 continue;
                             if ("kDataIndex" == dgv.Columns[k].Name || "kIndex_file" == dgv.Columns[k].Name || "fIndex" == dgv.Columns[k].Name || "kIndex" == dgv.Columns[k].Name)
                             {
@@ -370,11 +368,10 @@ namespace DataTypeSDK
                             }
                             else
                             {
-                                // A null value gives an empty bordered cell but j is not
-                                // increased, so the next value is written into the same cell and
-                                // the row moves left.
+                                // A null value gives an empty bordered cell in its own column.
                                 cell = row.CreateCell(j);
                                 cell.CellStyle = style;
+                                j++;
                             }
 
                         }
@@ -396,9 +393,8 @@ namespace DataTypeSDK
                 {
                     File.Delete(TmpPath + "\\" + f.Name);
                 }
-                // OpenWrite does not truncate, so if the file at filePath is longer than the new
-                // workbook, its old trailing bytes remain.
-                using (FileStream excel = File.OpenWrite(filePath))
+                // Create truncates, so no trailing bytes of an older, longer file remain.
+                using (FileStream excel = File.Create(filePath))
                 {
                     workbook.Write(excel);
                     excel.Close();
@@ -469,7 +465,7 @@ namespace DataTypeSDK
                     colindex = 0;
                     for (int j = 0; j < dgv.Columns.Count; j++)
                     {
-                        if (!dgv.Columns[j].Visible || dgv.Columns[j].Name == "kSelected")
+                        if (!dgv.Columns[j].Visible || !(dgv.Columns[j] is DataGridViewTextBoxColumn || dgv.Columns[j] is DataGridViewImageColumn))
                             continue;
                         if ("kIndex" == dgv.Columns[j].Name)
                         {
@@ -555,13 +551,14 @@ namespace DataTypeSDK
                         {
                             cell = row.CreateCell(colindex);
                             cell.CellStyle = style;
+                            colindex++;
                         }
 
                     }
 
                 }
-                // OpenWrite overwrites in place without truncating, the same as in ExportExcel.
-                using (FileStream excel = File.OpenWrite(filePath))
+                // Create truncates, the same as in ExportExcel.
+                using (FileStream excel = File.Create(filePath))
                 {
                     workbook.Write(excel);
                     excel.Close();

@@ -18,7 +18,7 @@ namespace DataTypeSDK
         {
             // A missing subkey or value gives an empty string.
             string value = "";
-            RegistryKey aimdir = root.OpenSubKey(subkey, true);
+            RegistryKey aimdir = root.OpenSubKey(subkey);
             if (aimdir != null)
             {
                 object data = aimdir.GetValue(name);
@@ -26,6 +26,7 @@ namespace DataTypeSDK
                 {
                     value = data.ToString();
                 }
+                aimdir.Close();
             }
             return value;
         }
@@ -42,6 +43,7 @@ namespace DataTypeSDK
             // stored as a string.
             RegistryKey aimdir = root.CreateSubKey(subkey);
             aimdir.SetValue(name, value);
+            aimdir.Close();
 
         }
 
@@ -51,8 +53,10 @@ namespace DataTypeSDK
         public void DeleteRegist(RegistryKey root, string subkey, string name)
         {
             // name is the name of a subkey, not a value. A match removes that subkey with
-            // everything under it.
+            // everything under it; a missing subkey leaves nothing to delete.
             RegistryKey aimdir = root.OpenSubKey(subkey, true);
+            if (aimdir == null)
+                return;
             string[] regName = aimdir.GetSubKeyNames();
             foreach (string na in regName)
             {
@@ -61,6 +65,7 @@ namespace DataTypeSDK
                     aimdir.DeleteSubKeyTree(name);
                 }
             }
+            aimdir.Close();
 
         }
         /// <summary>
@@ -69,7 +74,9 @@ namespace DataTypeSDK
         public bool IsRegistryExist(RegistryKey root, string subkey, string name)
         {
             bool result = false;
-            RegistryKey aimdir = root.OpenSubKey(subkey, true);
+            RegistryKey aimdir = root.OpenSubKey(subkey);
+            if (aimdir == null)
+                return result;
             // Checks subkey names, not value names, ignoring case as the Windows registry does.
             string[] regName = aimdir.GetSubKeyNames();
             foreach (string na in regName)

@@ -57,9 +57,9 @@ namespace DataTypeSDK
         /// </summary>
         public void Connect()
         {
-            // Connects on the library's default port, ignoring the stored port.
+            // Connects on the stored port.
             if (!m_sshCp.Connected)
-                m_sshCp.Connect();
+                m_sshCp.Connect(port);
         }
         /// <summary>
         /// 连接

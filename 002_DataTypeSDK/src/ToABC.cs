@@ -22,9 +22,9 @@ namespace DataTypeSDK
             int itemp = picIndex;
             DateTime dt = DateTime.Now;
             string tmpFolder = dt.ToString("yyyyMMdd");
-            // Minutes are floored to 0 or 30 and padded to width 3. For example, 14:45 gives "14
-            // 3000", which is later turned into "1403000" by the space replacement in picfilename.
-            string tmpFolder2 = string.Format("{0}{1,3}00", dt.ToString("HH"), (int.Parse(dt.ToString("mm"))/30)*30);
+            // Minutes are floored to 0 or 30 and zero-padded to 3 digits. For example, 14:45 gives
+            // "1403000".
+            string tmpFolder2 = string.Format("{0}{1:D3}00", dt.ToString("HH"), (int.Parse(dt.ToString("mm"))/30)*30);
             // Case-sensitive, so lower-case extensions produce an empty list.
             string extension = Path.GetExtension(sourceFileName);
             List<KYDataLayer1.SignTypeL2> list = new List<KYDataLayer1.SignTypeL2>();
@@ -125,8 +125,8 @@ namespace DataTypeSDK
                     }
                     str = str + "0|!";
                     str = str + "|!";
-                    var picfilename = string.Format("{0}\\{1}\\{2}\\RALRINEX-{3}0000{4}_{5}_{6,8}.jpg", picPath, tmpFolder, tmpFolder2,
-                        MachineModel, Mac, tmpFolder, ++itemp).Replace(" ", "0");
+                    var picfilename = string.Format("{0}\\{1}\\{2}\\RALRINEX-{3}0000{4}_{5}_{6:D8}.jpg", picPath, tmpFolder, tmpFolder2,
+                        MachineModel, Mac, tmpFolder, ++itemp);
                     if (writeJpg(imageType, picfilename, type.imageData))
                     {
                         str = str + picfilename + "\n";

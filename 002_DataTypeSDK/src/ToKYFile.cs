@@ -76,11 +76,10 @@ namespace DataTypeSDK
                     str = str + type.BusinessType + ",";
                     tmpFolder = type.Date.ToString("yyyyMMdd");
                     tmpFolder2 = type.Date.ToString("HH") + "0000";
-                    // The counter is padded to eight digits by replacing spaces with zeros. For
-                    // example, index 7 gives "00000007". Any space in picPath or the MAC suffix is
-                    // also turned into "0".
-                    var picfilename = string.Format("{0}\\{1}\\{2}\\{3}_{4}_{5,8}.jpg", picPath, tmpFolder, tmpFolder2,
-                        type.MachineMac.Substring(11), tmpFolder, ++i).Replace(" ", "0");
+                    // The counter is zero-padded to eight digits. For example, index 7 gives
+                    // "00000007".
+                    var picfilename = string.Format("{0}\\{1}\\{2}\\{3}_{4}_{5:D8}.jpg", picPath, tmpFolder, tmpFolder2,
+                        type.MachineMac.Substring(11), tmpFolder, ++i);
                     if (writeJpg(imageType, picfilename, type.imageData))
                     {
                         str = str + picfilename + Environment.NewLine;
@@ -139,6 +138,7 @@ namespace DataTypeSDK
 
                     using (FileStream fs = new FileStream(picFileName, FileMode.Create))
                         image.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    image.Dispose();
                 }
                 else if (imageType == "JPG")
                 {
@@ -146,6 +146,8 @@ namespace DataTypeSDK
                     System.Drawing.Image image2 = System.Drawing.Image.FromStream(stream);
                     using (FileStream fs = new FileStream(picFileName, FileMode.Create))
                         image2.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    image2.Dispose();
+                    stream.Dispose();
                 }
                 else
                 {
