@@ -80,13 +80,14 @@ public class DatabaseTests
         ky_db_data.TruncateTable("ky_data");
         Assert.True(ky_db_data.InsertSignDataToDb(new[] { Note("EF00000001", m, day.AddHours(8), 100), Note("EF00000002", m, day.AddHours(8), 50), Note("EF00000003", m, day.AddHours(8), 100) }));
         string from = Day(day), to = Day(day.AddDays(1));
-        for (int model = 0; model < 4; model++)
-        {
-            DataTable byValue = ky_db_data.Statistics(from, to, true, model);
-            Assert.Equal(2, byValue.Rows.Count);
-            Assert.Equal(250m, Convert.ToDecimal(byValue.Compute("sum(fSum)", "")));
-            Assert.Single(ky_db_data.Statistics(from, to, false, model).Rows);
-        }
+        foreach (var statistics in new Func<string, string, bool, int, DataTable>[] { ky_db_data.Statistics, ky_db_data.StatisticsFSN })
+            for (int model = 0; model < 4; model++)
+            {
+                DataTable byValue = statistics(from, to, true, model);
+                Assert.Equal(2, byValue.Rows.Count);
+                Assert.Equal(250m, Convert.ToDecimal(byValue.Compute("sum(fSum)", "")));
+                Assert.Single(statistics(from, to, false, model).Rows);
+            }
         Assert.Equal(3L, Convert.ToInt64(ky_db_data.StatisticsFSN(from, to, false, 3).Rows[0]["fCount"]));
     }
 

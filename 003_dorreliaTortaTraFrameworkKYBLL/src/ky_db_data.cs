@@ -467,7 +467,8 @@ namespace dorrelia.TortaTra.Framework.KYBLL
             string sql = @"SELECT kId FROM ky_data where kDate >='" + EscapeSql(timeFrom) + "' and kDate<='" + EscapeSql(timeEnd) + "' ";
             if (sign != "")
             {
-                sql = sql + "and kSign like '%" + EscapeSql(sign) + "%' ";
+                // Matched as the outer query matches it, so the offset counts the rows shown.
+                sql = sql + (sign.Length == 10 || sign.Length == 12 ? "and kSign = '" + EscapeSql(sign) + "' " : "and kSign like '%" + EscapeSql(sign) + "%' ");
             }
             if (userNum != "")
             {
@@ -495,8 +496,8 @@ namespace dorrelia.TortaTra.Framework.KYBLL
             string sql2 = @"SELECT kId,kDate,kMachineType,kCurrency,kVersion,kValue,kClassify,kSign,kImageSNo,kOperationNumber,kNodeNumber,kBranchNumber,kMachineNumber,kWrongNumber,kBusinessType,kImageType FROM ky_data where kId >= (" + sql + ") and kDate >='" + EscapeSql(timeFrom) + "' and kDate<='" + EscapeSql(timeEnd) + "' ";
             if (sign != "")
             {
-                // A serial of 10 or 12 characters is matched exactly in the outer query, but the
-                // inner offset query still uses LIKE. Other lengths use LIKE in both.
+                // A serial of 10 or 12 characters is matched exactly, in both queries. Other
+                // lengths use LIKE in both.
                 if (sign.Length == 10 || (sign.Length == 12))
                 {
                     sql2 = sql2 + "and kSign = '" + EscapeSql(sign) + "' ";
@@ -523,7 +524,7 @@ namespace dorrelia.TortaTra.Framework.KYBLL
             {
                 sql2 = sql2 + "and kNodeNumber ='" + EscapeSql(nodeNumber) + "' ";
             }
-            sql2 += "limit " + numShowPerPage + ";";
+            sql2 += "order by kId limit " + numShowPerPage + ";";
             DataTable dt = DBUtility.DbHelperMySQL.Query(sql2).Tables[0];
 
             return dt;
@@ -675,11 +676,11 @@ namespace dorrelia.TortaTra.Framework.KYBLL
                 case 1:
                     if (value)
                     {
-                        str_sql = "select d.kCurrency,d.kMachineNumber,b.kBranchNumber,b.kBranchName,d.kValue,COUNT(d.kValue) AS fCount,SUM(d.kValue) AS fSum FROM ky_data d left join ky_Node n on d.kMachineNumber=b.kMachineNumber left join ky_Branch b on b.kBranchName=n.kBranchName where d.kDate >'" + dateTimeStart + "' and d.kDate<'" + dateTimeEnd + "' GROUP BY d.kCurrency,d.kBranchNumber,d.kValue ORDER BY d.kCurrency,d.kBranchNumber, d.kValue;";
+                        str_sql = "select d.kCurrency,d.kMachineNumber,b.kBranchNumber,b.kBranchName,d.kValue,COUNT(d.kValue) AS fCount,SUM(d.kValue) AS fSum FROM ky_data d left join ky_Node n on d.kNodeNumber=n.kNodeNumber left join ky_Branch b on b.kBranchName=n.kBranchName where d.kDate >'" + dateTimeStart + "' and d.kDate<'" + dateTimeEnd + "' GROUP BY d.kCurrency,d.kBranchNumber,d.kValue ORDER BY d.kCurrency,d.kBranchNumber, d.kValue;";
                     }
                     else
                     {
-                        str_sql = "select d.kCurrency,b.kBranchNumber,b.kBranchName,COUNT(d.kValue) AS fCount,SUM(d.kValue) AS fSum FROM ky_data d left join ky_Node n on d.kMachineNumber=b.kMachineNumber left join ky_Branch b on b.kBranchName=n.kBranchName where d.kDate >'" + dateTimeStart + "' and d.kDate<'" + dateTimeEnd + "' GROUP BY d.kCurrency,d.kBranchNumber,d.kValue ORDER BY d.kCurrency,d.kBranchNumber;";
+                        str_sql = "select d.kCurrency,b.kBranchNumber,b.kBranchName,COUNT(d.kValue) AS fCount,SUM(d.kValue) AS fSum FROM ky_data d left join ky_Node n on d.kNodeNumber=n.kNodeNumber left join ky_Branch b on b.kBranchName=n.kBranchName where d.kDate >'" + dateTimeStart + "' and d.kDate<'" + dateTimeEnd + "' GROUP BY d.kCurrency,d.kBranchNumber ORDER BY d.kCurrency,d.kBranchNumber;";
                     }
                     break;
                 case 2:
@@ -1392,10 +1393,10 @@ namespace dorrelia.TortaTra.Framework.KYBLL
                 strCommand.AppendFormat("mysql --host=localhost --default-character-set=utf8 --port=3080 --user=TortaTraSystem --password=YOUR_DB_PASSWORD dorrelia<\"{0}\"", fileName);
                 string commandString = strCommand.ToString();
 
-                // The result is true whenever the command is started. The client's error text is
-                // returned in message but not checked here.
+                // The result is true only when the client wrote no error text, which is returned
+                // in message.
                 StartCmd(path, commandString, out message);
-                return true;
+                return message == "";
             }
             catch (System.Exception e)
             {
@@ -1420,8 +1421,10 @@ namespace dorrelia.TortaTra.Framework.KYBLL
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.CreateNoWindow = true;
             process.Start();
-            // The command is typed into a cmd shell and followed by exit so the shell ends. Stderr
-            // is read to the end before waiting, so the child cannot block on a full pipe.
+            // The command is typed into a cmd shell and followed by exit so the shell ends. Stdout
+            // is drained in the background and stderr read to the end before waiting, so the child
+            // cannot block on a full pipe.
+            process.BeginOutputReadLine();
             process.StandardInput.WriteLine(command);
             process.StandardInput.WriteLine(@"exit");
             message = process.StandardError.ReadToEnd();
