@@ -64,25 +64,34 @@ public class NoteFileTests
         List<SignTypeL2> ky0Notes = KYCommon.ReadFromKY0(Path.Combine(dir, "a.KY0"));
         Assert.Equal(("AA00000002", "JPG", 2048), (ky0Notes[1].Sign, ky0Notes[1].ImageType, ky0Notes[1].imageData.Length));
         Assert.Equal("JPG1", Encoding.ASCII.GetString(KYCommon.ReadFromKY0InPage(Path.Combine(dir, "a.KY0"), 2, 1, out pages, out count)[0].imageData, 0, 4));
+        File.Move(Notes.FsnWithoutImages(dir, "bare0.FSN", Day, "CC00000001", "CC00000002", "CC00000003"), Path.Combine(dir, "bare.KY0"));
+        Assert.Equal("CC00000003", KYCommon.ReadFromKY0InPage(Path.Combine(dir, "bare.KY0"), 2, 2, out pages, out count).Single().Sign);
+        Assert.Equal((2, 3), (pages, count));
     }
 
-    [Fact]
-    public void Ky1RecordsAreDecodedByOffset()
+    //KY1: 头 "KY1" + 图像标志 ('0' 记录 1768 字节, '1' 带 JPG 记录 2280 字节) + 8 位记录数
+    static string Ky1(string file, char images, params string[] signs)
     {
-        string file = Path.Combine(Notes.TempDir(), "a.KY1");
         MemoryStream ms = new MemoryStream();
-        ms.Write(Encoding.ASCII.GetBytes("KY1000000002"), 0, 12);
-        for (int i = 0; i < 2; i++)
+        ms.Write(Encoding.ASCII.GetBytes("KY1" + images + signs.Length.ToString("D8")), 0, 12);
+        foreach (string sign in signs)
         {
-            byte[] record = new byte[1768];
+            byte[] record = new byte[images == '1' ? 2280 : 1768];
             void Put(int offset, string text) { Encoding.ASCII.GetBytes(text).CopyTo(record, offset); }
-            Put(0, "0001"); Put(8, "20260315143046"); Put(46, "CNY"); Put(49, "2015"); Put(53, "000100"); Put(59, "KY0000000" + i);
+            Put(0, "0001"); Put(8, "20260315143046"); Put(46, "CNY"); Put(49, "2015"); Put(53, "000100"); Put(59, sign);
             Put(131, Notes.Machine); Put(155, "ZX"); Put(157, "127000000001"); Put(179, "GMCK");
             record[41] = 1;
             record[176] = 2;
             ms.Write(record, 0, record.Length);
         }
         File.WriteAllBytes(file, ms.ToArray());
+        return file;
+    }
+
+    [Fact]
+    public void Ky1RecordsAreDecodedByOffset()
+    {
+        string file = Ky1(Path.Combine(Notes.TempDir(), "a.KY1"), '0', "KY00000000", "KY00000001");
         SignTypeL2 note = KYCommon.ReadFromKY1(file)[1];
         Assert.Equal(("KY00000001", "真币", 100, "中型清分机", "127.0.0.1", "流通", "柜面存款"), (note.Sign, note.True, note.Value, note.MachineType, note.IP, note.WorkMode, note.BusinessType));
         int pages, count;
@@ -186,6 +195,10 @@ public class NoteFileTests
         KYCommon.TwoInOneFile(Notes.Dat(dir, "1.DAT", Day, "D1"), dat);
         KYCommon.TwoInOneFile(Notes.Dat(dir, "2.DAT", Day, "D2", "D3"), dat);
         Assert.Equal(3, KYCommon.GetCounter(dat));
+        string ky1 = Ky1(Path.Combine(dir, "m.KY1"), '1', "KY00000001");
+        Assert.True(KYCommon.TwoInOneFile(Ky1(Path.Combine(dir, "2.KY1"), '1', "KY00000002", "KY00000003"), ky1));
+        Assert.Equal(new[] { "KY00000001", "KY00000002", "KY00000003" }, KYCommon.ReadFromKY1(ky1).Select(n => n.Sign));
+        Assert.Equal(12 + 3 * 2280, new FileInfo(ky1).Length);
     }
 
     [Fact]

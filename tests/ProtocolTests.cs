@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -62,6 +64,29 @@ public class ProtocolTests
         Assert.StartsWith("9000A101010", KYClient.SendComm5("127.0.0.1", port, out message));
         Assert.True(KYClient.SendComm4("127.0.0.1", port, Tellers(), 3, out message));
         Assert.True(KYClient.SendComm6("127.0.0.1", port, out message, BankCode));
+        Assert.Equal(3, TellersSentInTwoParts(port));
+    }
+
+    //先发 1 字节, 停 100 ms 再发其余, 如同 TCP 把一段数据拆成两个报文段
+    static void Split(Stream stream, byte[] data)
+    {
+        stream.Write(data, 0, 1);
+        Thread.Sleep(100);
+        stream.Write(data, 1, data.Length - 1);
+    }
+
+    //命令 4 的柜员表分两段到达服务端, 返回它数出的柜员数
+    static int TellersSentInTwoParts(int port)
+    {
+        using (var client = new TcpClient("127.0.0.1", port) { NoDelay = true })
+        {
+            var stream = client.GetStream();
+            stream.Write(new byte[] { 0, 85, 170, 255, 4, 0, 0, 240, 0, 6, 0, 0, 4, 0, 0, 0 }, 0, 16);
+            var reader = new BinaryReader(stream);
+            reader.ReadBytes(4);
+            Split(stream, Tellers());
+            return reader.ReadInt32();
+        }
     }
 
     [Fact]
@@ -125,6 +150,7 @@ public class ProtocolTests
         Assert.False(File.Exists(Path.Combine(Gzhm, "a.KY0")));
         Assert.True(client.SendComm4(Tellers(), 3));
         Assert.True(client.SendComm6(BankCode));
+        Assert.Equal(3, TellersSentInTwoParts(16103));
 
         client.Close();
         Thread.Sleep(300);
@@ -135,6 +161,19 @@ public class ProtocolTests
         server.StartListenling("127.0.0.1", 16103);
         client = new KyTcpClient { IP = "127.0.0.1", Port = 16103 };
         Assert.True(client.SendComm3());
+
+        //两个连接各自记住问到的文件: 后一个取走并删掉同一文件后, 前一个的确认不删另一个文件
+        WaitingFile("c.KY0");
+        File.WriteAllBytes(Path.Combine(Gzhm, "d.KY0"), data);
+        var second = new KyTcpClient { IP = "127.0.0.1", Port = 16103 };
+        Assert.True(client.SendComm0(out length, out fileName));
+        Assert.True(second.SendComm0(out length, out fileName));
+        Assert.True(second.SendComm1(fileName, length, out buffer));
+        Assert.True(second.SendComm7(true));
+        Assert.True(second.SendComm0(out length, out fileName));
+        Assert.True(client.SendComm7(true));
+        Assert.True(client.SendComm3());
+        Assert.True(File.Exists(Path.Combine(Gzhm, fileName)));
         server.Stop();
     }
 
@@ -169,6 +208,134 @@ public class ProtocolTests
         finally
         {
             machine.Stop();
+        }
+    }
+
+    //每个回复的数据都分两段发出的机具: 文件 split.FSN (5000 字节), 原样回送时间, 柜员数 3, 机具号 9000A101010
+    static void ServeSplitReplies(TcpListener listener)
+    {
+        while (true)
+        {
+            TcpClient client;
+            try
+            {
+                client = listener.AcceptTcpClient();
+            }
+            catch (SocketException)
+            {
+                return;
+            }
+            using (client)
+            {
+                client.NoDelay = true;
+                var stream = client.GetStream();
+                var reader = new BinaryReader(stream);
+                byte[] header;
+                while ((header = reader.ReadBytes(16)).Length == 16)
+                {
+                    stream.Write(ObneDor.TcpServer.Common.KYCommand.CommReplyOK, 0, 4);
+                    byte[] fileInfo = new byte[64];
+                    new byte[] { 0, 0, 0, 1 }.CopyTo(fileInfo, 0);
+                    BitConverter.GetBytes(5000).CopyTo(fileInfo, 4);
+                    Encoding.ASCII.GetBytes("split.FSN").CopyTo(fileInfo, 8);
+                    byte[] mac = new byte[24];
+                    Encoding.ASCII.GetBytes("9000A101010").CopyTo(mac, 0);
+                    if (header[4] == 0)
+                        Split(stream, fileInfo);
+                    else if (header[4] == 2)
+                    {
+                        reader.ReadBytes(14);
+                        Split(stream, fileInfo);
+                    }
+                    else if (header[4] == 3)
+                        Split(stream, reader.ReadBytes(14));
+                    else if (header[4] == 4)
+                    {
+                        reader.ReadBytes(1536);
+                        Split(stream, BitConverter.GetBytes(3));
+                    }
+                    else if (header[4] == 5)
+                        Split(stream, mac);
+                    else if (header[4] == 6)
+                    {
+                        reader.ReadBytes(12);
+                        Split(stream, BitConverter.GetBytes(12));
+                    }
+                }
+            }
+        }
+    }
+
+    [Fact]
+    public void RepliesArrivingInTwoPartsAreReadWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 16105);
+        listener.Start();
+        new Thread(() => ServeSplitReplies(listener)) { IsBackground = true }.Start();
+        try
+        {
+            int length;
+            string fileName, message;
+            var client = new KyTcpClient { IP = "127.0.0.1", Port = 16105 };
+            Assert.True(client.SendComm0(out length, out fileName));
+            Assert.Equal(("split.FSN", 5000), (fileName, length));
+            Assert.True(client.SendComm2("20260101000000", out fileName));
+            Assert.Equal("split.FSN", fileName);
+            Assert.True(client.SendComm3());
+            Assert.True(client.SendComm4(Tellers(), 3));
+            Assert.True(client.SendComm5(out message));
+            Assert.Equal("9000A101010", message);
+            Assert.True(client.SendComm6(BankCode));
+            client.Close();
+
+            Assert.True(KYClient.SendComm0("127.0.0.1", 16105, out length, out fileName));
+            Assert.Equal(("split.FSN", 5000), (fileName, length));
+            Assert.True(KYClient.SendComm2("127.0.0.1", 16105, "20260101000000", out message));
+            Assert.Equal("split.FSN", message);
+            Assert.True(KYClient.SendComm3("127.0.0.1", 16105, out message));
+            Assert.StartsWith("9000A101010\0", KYClient.SendComm5("127.0.0.1", 16105, out message));
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+
+    //端口被占时启动失败, 端口空出后再次 Start 即监听; 命令头错误的连接被关闭
+    static void AssertListensAgainAndClosesABadRequest(Action start, int port)
+    {
+        var blocker = new TcpListener(IPAddress.Any, port);
+        blocker.Start();
+        start();
+        Thread.Sleep(300);
+        blocker.Stop();
+        start();
+        Thread.Sleep(300);
+        using (var client = new TcpClient("127.0.0.1", port))
+        {
+            var stream = client.GetStream();
+            stream.ReadTimeout = 3000;
+            stream.Write(new byte[16], 0, 16);
+            Assert.Equal(0, stream.Read(new byte[4], 0, 4));
+        }
+        string message;
+        Assert.True(KYClient.SendComm3("127.0.0.1", port, out message));
+    }
+
+    [Fact]
+    public void ServersListenAgainAfterAFailedStartAndCloseBadRequests()
+    {
+        var sync = new KYServerSync { port = 16106 };
+        var tcpSync = new kyTcpServerSync { port = 16107 };
+        try
+        {
+            AssertListensAgainAndClosesABadRequest(sync.Start, 16106);
+            AssertListensAgainAndClosesABadRequest(tcpSync.Start, 16107);
+        }
+        finally
+        {
+            sync.Stop();
+            tcpSync.Stop();
         }
     }
 }

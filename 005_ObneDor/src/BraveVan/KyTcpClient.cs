@@ -131,11 +131,11 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         byte[] bufferFileInfo = new byte[64];
-                        _ns.Read(bufferFileInfo, 0, 64);
+                        Utility.ReadBytes(_ns, bufferFileInfo, 64);
                         iFileLength = BitConverter.ToInt32(bufferFileInfo, 4);
                         if (Utility.CompareBytes(bufferFileInfo, KYCommand.Return0))
                         {
@@ -184,7 +184,7 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         //接收数据
@@ -240,7 +240,7 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         //接收数据
@@ -307,20 +307,20 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         byte[] dateData = System.Text.Encoding.ASCII.GetBytes(strDateTime);
                         _ns.Write(dateData, 0, dateData.Length);
                         byte[] bufferFileInfo = new byte[64];
-                        _ns.Read(bufferFileInfo, 0, 64);
+                        Utility.ReadBytes(_ns, bufferFileInfo, 64);
                         if (Utility.CompareBytes(bufferFileInfo, KYCommand.Return0))
                         {
                             fileName = "";
                         }
                         else
                         {
-                            fileName = System.Text.Encoding.ASCII.GetString(bufferFileInfo, 8, 56);
+                            fileName = System.Text.Encoding.ASCII.GetString(bufferFileInfo, 8, 56).Replace("\0", "").Trim();
                         }
                         bResult = true;
                     }
@@ -355,13 +355,13 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         byte[] sendTime = Encoding.ASCII.GetBytes(DateTime.Now.ToString("yyyyMMddHHmmss"));
                         _ns.Write(sendTime, 0, sendTime.Length);
                         byte[] recTime = new byte[14];
-                        _ns.Read(recTime, 0, 14);
+                        Utility.ReadBytes(_ns, recTime, 14);
                         if (Utility.CompareBytes(sendTime, recTime))
                         {
                             bResult = true;
@@ -398,12 +398,12 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         _ns.Write(counterList, 0, counterList.Length);
                         byte[] bufResult = new byte[4];
-                        _ns.Read(bufResult, 0, 4);
+                        Utility.ReadBytes(_ns, bufResult, 4);
                         int iResult = BitConverter.ToInt32(bufResult, 0);
                         if (iResult == userCnt)
                         {
@@ -443,11 +443,11 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         byte[] buf24 = new byte[24];
-                        _ns.Read(buf24, 0, buf24.Length);
+                        Utility.ReadBytes(_ns, buf24, buf24.Length);
                         machineMac = System.Text.Encoding.ASCII.GetString(buf24).Replace("\0", "").Trim();
                         bResult = true;
                     }
@@ -482,12 +482,12 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         _ns.Write(BankCode, 0, BankCode.Length);
                         byte[] bufResult = new byte[4];
-                        _ns.Read(bufResult, 0, 4);
+                        Utility.ReadBytes(_ns, bufResult, 4);
                         int iResult = BitConverter.ToInt32(bufResult, 0);
                         if (iResult == 12)
                         {
@@ -526,7 +526,7 @@ namespace BraveVan
                 if (_ns.CanRead)
                 {
                     byte[] respondData = new byte[4];
-                    _ns.Read(respondData, 0, 4);
+                    Utility.ReadBytes(_ns, respondData, 4);
                     if (Utility.CompareBytes(respondData, KYCommand.CommReplyOK))
                     {
                         //确认或是返回

@@ -24,8 +24,6 @@ namespace BraveVan
         private Dictionary<string, Thread> dictThread = new Dictionary<string,Thread>();
 
         string GZHM_filePath = Application.StartupPath + "\\GZHM files";
-        string fileName = "";//GZHM_BOCOM13100000301_20130332113309.DAT
-        int fileLength = 0;
 
         public string DataSaveFolder = "";
         //查询包
@@ -82,16 +80,19 @@ namespace BraveVan
                 }
                 string strendpoint = sokConnection.RemoteEndPoint.ToString();
                 string[] endpoints = strendpoint.Split(":".ToCharArray());
-                if (!dict.ContainsKey(sokConnection.RemoteEndPoint.ToString()))
+                lock (dict)//两个集合由接收线程、各客户端线程与 Stop 共用
                 {
-                    dict.Add(sokConnection.RemoteEndPoint.ToString(), sokConnection);/*将与客户端连接的 网络套接字对象 socketConnection 添加到集合当中*/
-                }
-                Thread thr = new Thread(RecMsg);                                        /*创建一个线程(内有死循环，无限接收当前客户端发来的消息)*/
-                thr.IsBackground = true;                                                /*将线程标记为后台线程*/
-                thr.Start(sokConnection);                                               /*线程开始,传入参数 socketConnection*/
-                if (!dictThread.ContainsKey(sokConnection.RemoteEndPoint.ToString()))
-                {
-                    dictThread.Add(sokConnection.RemoteEndPoint.ToString(), thr);           /*将每个监控与客户端的连接对象添加到，放在集合当中，不断向集合内添加*/
+                    if (!dict.ContainsKey(sokConnection.RemoteEndPoint.ToString()))
+                    {
+                        dict.Add(sokConnection.RemoteEndPoint.ToString(), sokConnection);/*将与客户端连接的 网络套接字对象 socketConnection 添加到集合当中*/
+                    }
+                    Thread thr = new Thread(RecMsg);                                        /*创建一个线程(内有死循环，无限接收当前客户端发来的消息)*/
+                    thr.IsBackground = true;                                                /*将线程标记为后台线程*/
+                    thr.Start(sokConnection);                                               /*线程开始,传入参数 socketConnection*/
+                    if (!dictThread.ContainsKey(sokConnection.RemoteEndPoint.ToString()))
+                    {
+                        dictThread.Add(sokConnection.RemoteEndPoint.ToString(), thr);           /*将每个监控与客户端的连接对象添加到，放在集合当中，不断向集合内添加*/
+                    }
                 }
             }
         }          
@@ -101,6 +102,10 @@ namespace BraveVan
             Socket sokClient = sokConnectionparn as Socket;
             string sokendpoint = sokClient.RemoteEndPoint.ToString();
             string[] endpointes = sokendpoint.Split(":".ToCharArray());
+            NetworkStream stream = new NetworkStream(sokClient);//按长度读满一段数据
+            //每个连接各自的待发文件, 问询、发送与删除都只涉及本连接问到的文件
+            string fileName = "";//GZHM_BOCOM13100000301_20130332113309.DAT
+            int fileLength = 0;
 
             try
             {
@@ -119,7 +124,7 @@ namespace BraveVan
                         if (bytesRead == 4)
                         {
                             uint command = BitConverter.ToUInt32(buffer, 0);
-                            sokClient.Receive(new byte[8]);//命令头其余 8 字节 (参数与长度)
+                            Utility.ReadBytes(stream, new byte[8], 8);//命令头其余 8 字节 (参数与长度)
 
                             if (command == 0xF0000000)
                             {
@@ -174,7 +179,7 @@ namespace BraveVan
                                 sokClient.Send(KYCommand.CommReplyOK);
 
                                 byte[] byData = new Byte[14];
-                                sokClient.Receive(byData);
+                                Utility.ReadBytes(stream, byData, byData.Length);
                                 String strContent = System.Text.Encoding.ASCII.GetString(byData);
 
                                 //服务器返回
@@ -186,7 +191,7 @@ namespace BraveVan
                                 sokClient.Send(KYCommand.CommReplyOK);
 
                                 Byte[] byData = new Byte[1024 + 256 + 256];
-                                sokClient.Receive(byData);
+                                Utility.ReadBytes(stream, byData, byData.Length);
                                 sokClient.Send(BitConverter.GetBytes(KYCommon.BuilderTells(byData).Count(t => t.Teller != "")));
                             }
                             else if (command == 0xF0000005)
@@ -205,7 +210,7 @@ namespace BraveVan
                                //6:反馈时钟
                                sokClient.Send(KYCommand.CommReplyOK);
                                byte[] bankCode = new byte[12];
-                               sokClient.Send(BitConverter.GetBytes(sokClient.Receive(bankCode)));
+                               sokClient.Send(BitConverter.GetBytes(Utility.ReadBytes(stream, bankCode, bankCode.Length)));
                             }
                             else if (command == 0xF0000007)
                             {
@@ -213,7 +218,7 @@ namespace BraveVan
                                 sokClient.Send(KYCommand.CommReplyOK);
 
                                 byte[] recvResult = new byte[4];
-                                 sokClient.Receive(recvResult);
+                                Utility.ReadBytes(stream, recvResult, recvResult.Length);
                                 int nRecvResult = BitConverter.ToInt32(recvResult, 0);
                                 if (nRecvResult == 1)
                                 {
@@ -230,25 +235,33 @@ namespace BraveVan
             }
             catch (SocketException)
             {
-                if (dict.ContainsKey(sokendpoint))
+                lock (dict)
                 {
-                    dict.Remove(sokendpoint);
+                    if (dict.ContainsKey(sokendpoint))
+                    {
+                        dict.Remove(sokendpoint);
+                    }
+                    if (dictThread.ContainsKey(sokendpoint))
+                    {
+                        dictThread.Remove(sokendpoint);
+                    }
                 }
-                if (dictThread.ContainsKey(sokendpoint))
-                {
-                    dictThread.Remove(sokendpoint);
-                }
+                sokClient.Close();
             }
             catch (Exception)
             {
-                if (dict.ContainsKey(sokendpoint))
+                lock (dict)
                 {
-                    dict.Remove(sokendpoint);/*如果套接字通信失败，则将此客户端对象从集合container中移除*/
+                    if (dict.ContainsKey(sokendpoint))
+                    {
+                        dict.Remove(sokendpoint);/*如果套接字通信失败，则将此客户端对象从集合container中移除*/
+                    }
+                    if (dictThread.ContainsKey(sokendpoint))
+                    {
+                        dictThread.Remove(sokendpoint);/*同上*/
+                    }
                 }
-                if (dictThread.ContainsKey(sokendpoint))
-                {
-                    dictThread.Remove(sokendpoint);/*同上*/
-                }
+                sokClient.Close();
             }
 
         }
@@ -256,17 +269,21 @@ namespace BraveVan
         public void Stop()
         {
             //先取下两个集合的副本: 关闭套接字后, RecMsg 线程会从集合中移除自己
-            List<KeyValuePair<string, Thread>> threads = new List<KeyValuePair<string, Thread>>(dictThread);
-            foreach (KeyValuePair<string, Socket> kvp in new List<KeyValuePair<string, Socket>>(dict))
+            List<KeyValuePair<string, Thread>> threads;
+            lock (dict)
             {
-                kvp.Value.Close();
+                threads = new List<KeyValuePair<string, Thread>>(dictThread);
+                foreach (KeyValuePair<string, Socket> kvp in new List<KeyValuePair<string, Socket>>(dict))
+                {
+                    kvp.Value.Close();
+                }
+                dict.Clear();
+                dictThread.Clear();
             }
-            dict.Clear();
             foreach (KeyValuePair<string, Thread> kvp in threads)
             {
                 kvp.Value.Abort();
             }
-            dictThread.Clear();
             if (socketWatch != null)
             {
                 socketWatch.Close();
@@ -341,7 +358,7 @@ namespace BraveVan
                     {
                         int count = (len - plus + (file_record_size * 1000 - 1)) / (file_record_size * 1000);
                         byte[] rest = new byte[file_record_size * 1000];
-                        using (FileStream fu = new FileStream(GZHM_filePath + "\\" + fileName, FileMode.Open, FileAccess.Read))
+                        using (FileStream fu = new FileStream(GZHM_filePath + "\\" + file, FileMode.Open, FileAccess.Read))
                         {
                             int headLength = fu.Read(rest, 0, plus);
                             networkStream.Send(rest, 0, headLength, SocketFlags.None);
@@ -359,7 +376,7 @@ namespace BraveVan
                     else
                     {
                         byte[] rest = new byte[len];
-                        using (FileStream fu = new FileStream(GZHM_filePath + "\\" + fileName, FileMode.Open, FileAccess.Read))
+                        using (FileStream fu = new FileStream(GZHM_filePath + "\\" + file, FileMode.Open, FileAccess.Read))
                         {
                             fu.Read(rest, 0, rest.Length);
                             fu.Close();

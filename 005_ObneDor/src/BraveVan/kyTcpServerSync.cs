@@ -54,8 +54,8 @@ namespace BraveVan
             if (!threadRunStatus)
             {
                 _listenThread = new Thread(new ThreadStart(Listen));
-                _listenThread.Start();
                 threadRunStatus = true;
+                _listenThread.Start();
             }
             if (!Directory.Exists(GZHM_filePath))
             {
@@ -88,6 +88,7 @@ namespace BraveVan
 
                 while (true)
                 {
+                    TcpClient tcpClient = null;
                     try
                     {
                         //读数据
@@ -96,7 +97,7 @@ namespace BraveVan
                         byte[] _bufferReceiveLegth = new byte[4];
                         byte[] _bufferReceiveRetLength = new byte[4];
                         //通过Accept请求
-                        TcpClient tcpClient = _tcpListener.AcceptTcpClient();
+                        tcpClient = _tcpListener.AcceptTcpClient();
                         //通过Skcket.GetStream获取NetworkStream
                         NetworkStream networkStream = tcpClient.GetStream();
                         if (networkStream.CanRead)
@@ -195,7 +196,7 @@ namespace BraveVan
                                 if (networkStream.CanRead)
                                 {
                                     buf = new byte[14];
-                                    networkStream.Read(buf, 0, 14);
+                                    Utility.ReadBytes(networkStream, buf, 14);
                                     string strBuf = Encoding.ASCII.GetString(buf);
                                     Utility.Write2Log(strBuf);
                                 }
@@ -216,7 +217,7 @@ namespace BraveVan
                                 if (networkStream.CanRead)
                                 {
                                     bufRecCounterList = new byte[1536];
-                                    networkStream.Read(bufRecCounterList, 0, 1536);
+                                    Utility.ReadBytes(networkStream, bufRecCounterList, 1536);
                                     tellCount = KYCommon.BuilderTells(bufRecCounterList).Count(t => t.Teller != "");
                                 }
                                 if (networkStream.CanWrite)
@@ -245,7 +246,7 @@ namespace BraveVan
                                 if (networkStream.CanRead)
                                 {
                                     byte[] bankCode = new byte[12];
-                                    networkStream.Write(BitConverter.GetBytes(networkStream.Read(bankCode, 0, 12)), 0, 4);
+                                    networkStream.Write(BitConverter.GetBytes(Utility.ReadBytes(networkStream, bankCode, 12)), 0, 4);
                                 }
                             }//客户端请求命令7 下载文件成功后，通知服务器下面的动作
                             else if (Utility.CompareBytes(_bufferReceiveCommand, KYCommand.Comm7))
@@ -258,7 +259,7 @@ namespace BraveVan
                                 if (networkStream.CanRead)
                                 {
                                     byte[] buffer = new byte[4];
-                                    networkStream.Read(buffer, 0, buffer.Length);
+                                    Utility.ReadBytes(networkStream, buffer, buffer.Length);
                                     if (BitConverter.ToInt32(buffer, 0) == 1)
                                     {
                                         File.Delete(GZHM_filePath + @"\" + fileName);
@@ -274,11 +275,21 @@ namespace BraveVan
                                 }
                             }
                         }
-                        tcpClient.Close();
                     }
                     catch
                     { }
+                    finally
+                    {
+                        //continue 与异常也关闭连接
+                        if (tcpClient != null) tcpClient.Close();
+                    }
                 }
+            }
+            catch (SocketException ex)
+            {
+                //监听失败 (如端口已占用): 记下原因, 再次 Start 时重新监听
+                threadRunStatus = false;
+                Utility.Write2Log(ex.Message);
             }
             catch (Exception ex)
             {

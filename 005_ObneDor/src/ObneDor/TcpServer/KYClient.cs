@@ -42,11 +42,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] command = new byte[64]; ;
-                        stream.Read(command, 0, 64);
+                        Utility.ReadBytes(stream, command, 64);
                         iFileLength = BitConverter.ToInt32(command, 4);
                         if (iFileLength < 0)
                         {
@@ -105,7 +105,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         int cnt = 0;
@@ -161,15 +161,15 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] dt = System.Text.Encoding.ASCII.GetBytes(strDateTime);
                         stream.Write(dt, 0, dt.Length);
                         byte[] command = new byte[64];
-                        stream.Read(command, 0, 64);
+                        Utility.ReadBytes(stream, command, 64);
                         strMessage = Utility.CompareBytes(command, KYCommand.Return0) ? "无数据" :
-                           System.Text.Encoding.ASCII.GetString(command, 8, 56);
+                           System.Text.Encoding.ASCII.GetString(command, 8, 56).Replace("\0", "").Trim();
                         returnValue = true;
                     }
                     else
@@ -181,6 +181,7 @@ namespace ObneDor.TcpServer
             catch (Exception ex)
             {
                 returnValue = false;
+                strMessage = ex.Message;
             }
             finally
             {
@@ -214,13 +215,13 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] dt = System.Text.Encoding.ASCII.GetBytes(DateTime.Now.ToString("yyyyMMddHHmmss"));
                         stream.Write(dt, 0, dt.Length);
                         byte[] rDt = new byte[14];
-                        stream.Read(rDt, 0, 14);
+                        Utility.ReadBytes(stream, rDt, 14);
                         if (Utility.CompareBytes(dt, rDt))
                         {
                             strMessage = System.Text.Encoding.ASCII.GetString(rDt);
@@ -240,6 +241,7 @@ namespace ObneDor.TcpServer
             catch (Exception ex)
             {
                 returnValue = false;
+                strMessage = ex.Message;
             }
             finally
             {
@@ -272,12 +274,12 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         stream.Write(counterList, 0, counterList.Length);
                         byte[] command = new byte[4];
-                        stream.Read(command, 0, 4);
+                        Utility.ReadBytes(stream, command, 4);
                         int result = BitConverter.ToInt32(command, 0);
                         if (result == userCnt)
                         {
@@ -297,6 +299,7 @@ namespace ObneDor.TcpServer
             catch (Exception ex)
             {
                 returnValue = false;
+                strMessage = ex.Message;
             }
             finally
             {
@@ -328,11 +331,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] command = new byte[24];
-                        stream.Read(command, 0, command.Length);
+                        Utility.ReadBytes(stream, command, command.Length);
                         return System.Text.Encoding.ASCII.GetString(command);
                     }
                     else
@@ -377,12 +380,12 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         stream.Write(BankCode, 0, BankCode.Length);
                         byte[] command = new byte[4];
-                        stream.Read(command, 0, 4);
+                        Utility.ReadBytes(stream, command, 4);
                         int result = BitConverter.ToInt32(command, 0);
                         if (result == 12)
                         {
@@ -402,6 +405,7 @@ namespace ObneDor.TcpServer
             catch (Exception ex)
             {
                 returnValue = false;
+                strMessage = ex.Message;
             }
             finally
             {
@@ -435,7 +439,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         if (stream.CanWrite)
@@ -497,11 +501,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] cnt = new byte[4];
-                        stream.Read(cnt, 0, cnt.Length);
+                        Utility.ReadBytes(stream, cnt, cnt.Length);
                         iFileLength = BitConverter.ToInt32(cnt, 0);
                         if (iFileLength < 0)
                         {
@@ -559,7 +563,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         int cnt = 0;
@@ -633,11 +637,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] cnt = new byte[4];
-                        stream.Read(cnt, 0, cnt.Length);
+                        Utility.ReadBytes(stream, cnt, cnt.Length);
                         iFileLength = BitConverter.ToInt32(cnt, 0);
                         if (iFileLength < 0)
                         {
@@ -694,7 +698,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         int cnt = 0;
@@ -747,11 +751,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] cnt = new byte[4];
-                        stream.Read(cnt, 0, cnt.Length);
+                        Utility.ReadBytes(stream, cnt, cnt.Length);
                         iFileLength = BitConverter.ToInt32(cnt, 0);
                         if (iFileLength < 0)
                         {
@@ -808,7 +812,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         int cnt = 0;
@@ -861,11 +865,11 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         byte[] cnt = new byte[4];
-                        stream.Read(cnt, 0, cnt.Length);
+                        Utility.ReadBytes(stream, cnt, cnt.Length);
                         iFileLength = BitConverter.ToInt32(cnt, 0);
                         if (iFileLength < 0)
                         {
@@ -921,7 +925,7 @@ namespace ObneDor.TcpServer
                 if (stream.CanRead)
                 {
                     byte[] flag = new byte[4];
-                    stream.Read(flag, 0, 4);
+                    Utility.ReadBytes(stream, flag, 4);
                     if (Utility.CompareBytes(flag, KYCommand.CommReplyOK))
                     {
                         int cnt = 0;

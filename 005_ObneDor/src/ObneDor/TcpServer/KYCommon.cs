@@ -361,9 +361,13 @@ namespace ObneDor.TcpServer
                 if (fsnHead.IsFsnFile)
                 {
                     if (!fsnHead.HaveImg)
+                    {
                         bytesSignTypeL1 = new byte[100];
+                        count = (int)(oFile.Length - KY0head) / 100;
+                        totalPage = (count + (numPerPage - 1)) / numPerPage;
+                    }
 
-                    long seek = (page - 1) * numPerPage * KY0size;
+                    long seek = (page - 1) * numPerPage * bytesSignTypeL1.Length;
                     streamRevData.Seek(seek, SeekOrigin.Current);
 
                     for (long i = (page - 1) * numPerPage; i < fsnHead.Count && i < page * numPerPage; i++)
@@ -1006,16 +1010,18 @@ namespace ObneDor.TcpServer
                     }
                     else if (s == ".KY1")
                     {
+                        int recordSize = 1768;
                         using (FileStream desStream = new FileStream(desFile, FileMode.Append, FileAccess.Write))
                         {
                             using (FileStream socStream = new FileStream(socFile, FileMode.Open, FileAccess.Read))
                             {
-                                // Only the 1768-byte image-less KY1 record size is handled here.
-                                // The length and count arithmetic assume every record in the file
-                                // has that size.
+                                // The fourth header byte gives the record size, as in ReadFromKY1:
+                                // '1' means 2280-byte records with a JPG, otherwise 1768 bytes.
                                 byte[] bys = new byte[1768];
                                 socStream.Read(bys, 0, 12);
-                                while (socStream.Read(bys, 0, bys.Length) == 1768)
+                                if (bys[3] == '1')
+                                    bys = new byte[recordSize = 2280];
+                                while (socStream.Read(bys, 0, bys.Length) == recordSize)
                                     desStream.Write(bys, 0, bys.Length);
 
                             }
@@ -1025,7 +1031,7 @@ namespace ObneDor.TcpServer
                         using (FileStream updateFileStream = new FileStream(desFile, FileMode.Open, FileAccess.Write))
                         {
                             FileInfo finfo = new FileInfo(desFile);
-                            long len = (finfo.Length - 12) / 1768;
+                            long len = (finfo.Length - 12) / recordSize;
 
                             string strLen = len.ToString("D8");
                             byte[] bl = Encoding.ASCII.GetBytes(strLen);

@@ -41,8 +41,8 @@ namespace ObneDor.TcpServer
             if (!threadRunStatus)
             {
                 _listenThread = new Thread(Listen);
-                _listenThread.Start();
                 threadRunStatus = true;
+                _listenThread.Start();
             }
 
             if (!Directory.Exists(GZHM_filePath))
@@ -121,6 +121,7 @@ namespace ObneDor.TcpServer
 
                 while (true)
                 {
+                    TcpClient tcpClient = null;
                     try
                     {
                         byte[] _header = new byte[4];
@@ -130,7 +131,7 @@ namespace ObneDor.TcpServer
 
                         Console.WriteLine(System.Environment.NewLine + "Listening...");
 
-                        TcpClient tcpClient = _tcpListener.AcceptTcpClient();
+                        tcpClient = _tcpListener.AcceptTcpClient();
                         Console.WriteLine("Get Data");
 
                         tcpClient.ReceiveTimeout = 10000;
@@ -281,7 +282,7 @@ namespace ObneDor.TcpServer
                                 {
                                     Byte[] byData = new Byte[14];
 
-                                    networkStream.Read(byData, 0, 14);
+                                    Utility.ReadBytes(networkStream, byData, 14);
                                     String strContent = System.Text.Encoding.ASCII.GetString(byData);
                                     Console.WriteLine("Receive Command 2 Data " + strContent);
                                 }
@@ -313,7 +314,7 @@ namespace ObneDor.TcpServer
                                 {
                                     byData = new Byte[14];
 
-                                    networkStream.Read(byData, 0, 14);
+                                    Utility.ReadBytes(networkStream, byData, 14);
                                     String strContent = System.Text.Encoding.ASCII.GetString(byData);
                                     Utility.Write2Log(strContent);
                                     Console.WriteLine("Receive Command 3 Data " + strContent);
@@ -342,7 +343,7 @@ namespace ObneDor.TcpServer
                                 {
                                     Byte[] byData = new Byte[1024 + 256 + 256];
 
-                                    networkStream.Read(byData, 0, 1024 + 256 + 256);
+                                    Utility.ReadBytes(networkStream, byData, 1024 + 256 + 256);
                                     TellInfo[] tells = KYCommon.BuilderTells(byData);
                                     Console.WriteLine("Receive Command 4 Data: " + tells.Length);
                                     foreach (TellInfo tell in tells)
@@ -388,7 +389,7 @@ namespace ObneDor.TcpServer
                                 if (networkStream.CanRead)
                                 {
                                     Byte[] bankCode = new Byte[12];
-                                    networkStream.Write(BitConverter.GetBytes(networkStream.Read(bankCode, 0, 12)), 0, 4);
+                                    networkStream.Write(BitConverter.GetBytes(Utility.ReadBytes(networkStream, bankCode, 12)), 0, 4);
                                 }
                             }
                             else if (Utility.CompareBytes(_command, KYCommand.Comm7))
@@ -404,7 +405,7 @@ namespace ObneDor.TcpServer
                                 if (networkStream.CanRead)
                                 {
                                     byte[] recvResult = new byte[4];
-                                    networkStream.Read(recvResult,0,recvResult.Length);
+                                    Utility.ReadBytes(networkStream, recvResult, recvResult.Length);
                                     int nRecvResult = BitConverter.ToInt32(recvResult,0);
                                     if (nRecvResult == 1)
                                     {
@@ -424,12 +425,22 @@ namespace ObneDor.TcpServer
                                 
                             }
                         }
-                        tcpClient.Close();
                     }
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        //continue 与异常也关闭连接
+                        if (tcpClient != null) tcpClient.Close();
+                    }
                 }
+            }
+            catch (SocketException ex)
+            {
+                //监听失败 (如端口已占用): 记下原因, 再次 Start 时重新监听
+                threadRunStatus = false;
+                Utility.Write2Log(ex.Message);
             }
             catch (Exception)
             {

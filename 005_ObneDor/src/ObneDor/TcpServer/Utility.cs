@@ -60,6 +60,20 @@ namespace ObneDor.TcpServer
             }
         }
 
+        /// <summary>
+        /// Reads count bytes into buffer, however many segments TCP delivers them in, and returns
+        /// count; a connection closed before then throws.
+        /// </summary>
+        public static int ReadBytes(Stream stream, byte[] buffer, int count)
+        {
+            for (int i = 0, cnt; i < count; i += cnt)
+            {
+                cnt = stream.Read(buffer, i, count - i);
+                if (cnt == 0) throw new IOException("Connection closed before all data was received.");
+            }
+            return count;
+        }
+
         public static bool CompareByteArray(byte[] src, byte[] des)
         {
             try
